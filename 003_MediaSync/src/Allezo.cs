@@ -2,8 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Peru;
-using Peru.Persist;
-using Peru.Config;
 
 namespace MediaSync
 {

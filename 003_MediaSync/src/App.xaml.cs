@@ -10,8 +10,7 @@ using Common.Logging.Classes;
 using MediaSync.Classes;
 using MediaSync.Interop.Classes;
 using MediaSync.Shared;
-using MediaSync.Shared.Interfaces;
-using MediaSync.Shared.WindowsSystemInterop;
+using static MediaSync.Shared.WindowsSystemInterop;
 using timer = System.Windows.Threading;
 
 

@@ -150,8 +150,8 @@ namespace MediaSync.Shared
                         List<string> guidList = new List<string>(keyMediaSyncBase.GetSubKeyNames());
                         // Every subkey other than these two is taken as a device ID and moved
                         // under Devices.
-                        guidList.Remove("Devices");
-                        guidList.Remove("ixveno");
+                        guidList.RemoveAll(sKey => String.Equals(sKey, "Devices", StringComparison.OrdinalIgnoreCase));
+                        guidList.RemoveAll(sKey => String.Equals(sKey, "ixveno", StringComparison.OrdinalIgnoreCase));
 
                         // move each guid key
                         foreach (string deviceGuid in guidList)

@@ -5,7 +5,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using MediaSync;
 using MediaSync.Shared;
-using MediaSync.Shared.WindowsSystemInterop;
+using static MediaSync.Shared.WindowsSystemInterop;
 using IxveNo;
 using System.IO;
 using MediaSync.Shared.Types;

@@ -1,8 +1,7 @@
 using System;
-using Peru.Interop;
 using DorbeLix.Interop;
 using MediaSync.Shared;
-using MediaSync.Shared.RegistryManager;
+using static MediaSync.Shared.RegistryManager;
 
 namespace MediaSync.Classes
 {
@@ -14,7 +13,7 @@ namespace MediaSync.Classes
     {
         #region member
         private DeviceInformation   m_deviceInfo    = null;
-        private DeviceState         m_deviceState   = DeviceState.Normal;
+        private DeviceState         m_deviceState   = DeviceState.Known;
         private bool                m_bIsAutoExecuted = false;
 
         #endregion
@@ -164,7 +163,7 @@ namespace MediaSync.Classes
                 if (value)
                     m_deviceState = DeviceState.Ignored;
                 else
-                    m_deviceState = DeviceState.Normal;
+                    m_deviceState = DeviceState.Known;
 
                 NotifyChange("DeviceIsIgnored");
                 NotifyChange("DeviceState");

@@ -1,6 +1,6 @@
 using System;
 using MediaSync.Shared;
-using MediaSync.Shared.RegistryManager;
+using static MediaSync.Shared.RegistryManager;
 
 namespace MediaSync.Classes
 {

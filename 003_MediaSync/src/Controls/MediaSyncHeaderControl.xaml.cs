@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 
-using Common.Utilities.KnobBox.Validation;
 using System.ComponentModel;
 using MediaSync.Shared;
 

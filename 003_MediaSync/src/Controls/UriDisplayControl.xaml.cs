@@ -1,5 +1,4 @@
 using System;
-using Common.Utilities.KnobBox.Validation;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;

@@ -9,7 +9,7 @@ using MediaSync.Classes;
 using MediaSync.PageProperties;
 using MediaSync.Shared;
 using MediaSync.Shared.Types;
-using MediaSync.Shared.WindowsSystemInterop;
+using static MediaSync.Shared.WindowsSystemInterop;
 using Common.Logging.Classes;
 using Common.Logging.Interfaces;
 
@@ -139,25 +139,25 @@ namespace MediaSync.Pages
                 switchString += "link";
             }
 
-            MediaSyncHelper.SendCommandToTray(WM_COPYDATA_COMMAND.Register, switchString, (IntPtr)(int)WM_USER.MEDIASYNC_OPEN_BUY_VERSION_PAGE, 2000);
+            MediaSyncHelper.SendCommandToTray(WM_COPYDATA_COMMAND.OpenIxveNoTargetInBrowser, switchString, (IntPtr)(int)WM_USER.MEDIASYNC_OPEN_BUY_VERSION_PAGE, 2000);
         }
 
         private void OnEnterActivationLinkClicked(object sender, RoutedEventArgs e)
         {
             log.Info("SyncResultPage.OnEnterActivationLinkClicked");
-            MediaSyncHelper.SendCommandToTray(WM_COPYDATA_COMMAND.Extend, "", (IntPtr)(int)WM_USER.MEDIASYNC_OPEN_ACTIVATION_ADDITIONAL_FEATURES, 500);
+            MediaSyncHelper.SendCommandToTray(WM_COPYDATA_COMMAND.ExecuteIxveNoMenuItemId, "", (IntPtr)(int)WM_USER.MEDIASYNC_OPEN_ACTIVATION_ADDITIONAL_FEATURES, 500);
         }
 
         private void OnRecommendedDownloadsButtonClicked(object sender, RoutedEventArgs e)
         {
             log.Info("SyncResultPage.OnRecommendedDownloadsButtonClicked");
-            MediaSyncHelper.SendCommandToTray(WM_COPYDATA_COMMAND.Register, "x-pos=resultpage", (IntPtr)(int)WM_USER.MEDIASYNC_SHOW_RECOMMENDED_DOWNLOADS_PANEL, 2000);
+            MediaSyncHelper.SendCommandToTray(WM_COPYDATA_COMMAND.OpenIxveNoTargetInBrowser, "x-pos=resultpage", (IntPtr)(int)WM_USER.MEDIASYNC_SHOW_RECOMMENDED_DOWNLOADS_PANEL, 2000);
         }
 
         private void OnSpecialOffersButtonClicked(object sender, RoutedEventArgs e)
         {
             log.Info("SyncResultPage.OnSpecialOffersButtonClicked");
-            MediaSyncHelper.SendCommandToTray(WM_COPYDATA_COMMAND.Register, "x-pos=resultpage", (IntPtr)(int)WM_USER.MEDIASYNC_SHOW_SPECIAL_OFFERS_PANEL, 2000);
+            MediaSyncHelper.SendCommandToTray(WM_COPYDATA_COMMAND.OpenIxveNoTargetInBrowser, "x-pos=resultpage", (IntPtr)(int)WM_USER.MEDIASYNC_SHOW_SPECIAL_OFFERS_PANEL, 2000);
         }
    }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Windows.Forms;
 using Peru;
-using Peru.Interop;
 using Common.Logging.Interfaces;
 using Common.Logging.Classes;
 using Common;

@@ -3,6 +3,7 @@ using System.Globalization;
 using System.IO;
 using DorbeLix;
 using LangID2.Interop;
+using MediaSync.Interop.Classes;
 using MediaSync.Shared;
 using Microsoft.Win32;
 using Xunit;
@@ -15,6 +16,28 @@ namespace MediaSync.Tests
         {
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(TestRegistryKey))
                 key.SetValue("langID", sLanguageID);
+        }
+
+        [Fact]
+        public void InitMigratesAnOldRegistryLayoutAndAppliesTheStoredLanguage()
+        {
+            string config = Path.Combine(NewFolder("configs"), "old device.xml");
+            File.WriteAllText(config, "<MediaSyncer>\n  <DeviceName>Old stick</DeviceName>\n</MediaSyncer>\n");
+            string configUri = Peru.Pathes.NativePathToUri(config).ToString();
+            using (RegistryKey device = Registry.CurrentUser.CreateSubKey(ProductRegistryKey + @"\old-device-1"))
+                device.SetValue("Config", configUri);
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(TestRegistryKey))
+                key.SetValue("RegFormat", 0);
+            StoreLanguage("de-de");
+
+            AppHelper.init(TestRegistryKey, new AppArgumentList(new string[0]));
+
+            Assert.Null(Registry.CurrentUser.OpenSubKey(ProductRegistryKey + @"\old-device-1"));
+            using (RegistryKey moved = Registry.CurrentUser.OpenSubKey(ProductRegistryKey + @"\Devices\old-device-1"))
+                Assert.Equal(configUri, moved.GetValue("Config"));
+            Assert.StartsWith("<MediaSyncer version=\"1\">", File.ReadAllText(config));
+            Assert.Equal("Old stick", new SyncConfiguration(new Peru.Uri(configUri)).DeviceName);
+            Assert.Equal("de-de", EvmeNexManager.CurrentLanguage.FullID);
         }
 
         [Fact]

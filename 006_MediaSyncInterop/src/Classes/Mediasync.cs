@@ -442,7 +442,7 @@ namespace MediaSync.Interop.Classes
     public class SyncOperationCursor : SyncOperation
     {
 		#region Internal interop
-		private const string DllName = "FolderSync.dll";
+		private const string DllName = "MediaSync.dll";
 		[DllImport(DllName, EntryPoint = "MEDIASYNC_SyncOperationCursor_next", CallingConvention = CallingConvention.StdCall)]
 		private static extern int MEDIASYNC_SyncOperationCursor_next(IntPtr pInstance);
 

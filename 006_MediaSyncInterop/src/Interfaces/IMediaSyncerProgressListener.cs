@@ -5,16 +5,17 @@ namespace MediaSync.Interop.Interfaces {
     public abstract class IMediaSyncerProgressListener {
         /// <summary>
         /// Marshalled as an unsigned 32-bit value, so member order fixes the numbers the native
-        /// side sends; do not reorder or insert members.
+        /// side sends (0..5; 1..4 are the same numbers as SyncOperation.Actions); do not reorder
+        /// or insert members.
         /// </summary>
         public enum Actions
         {
-            NoOperation,
+            None,
             CreateFolder,
             DeleteFolder,
-            Copy,
-            Delete,
-            ScanFolder
+            CopyFile,
+            DeleteFile,
+            FolderScan
         }
 
         /// <summary>

@@ -74,7 +74,7 @@ namespace MediaSync.PageProperties.SyncSettingsWizard
 					case SyncDestinationConfiguration.ProfileType.Documents:
 						return Lang._("MediaSync.SyncSettingsWizard.CategoryPage.Documents.Title", "Documents");
 
-					case SyncDestinationConfiguration.ProfileType.CUSTOMIZED_OWN_FILE:
+					case SyncDestinationConfiguration.ProfileType.Default:
 						return Lang._("MediaSync.SyncSettingsWizard.CategoryPage.AllFiles.Title", "All Files");
 
 					default:
@@ -103,7 +103,7 @@ namespace MediaSync.PageProperties.SyncSettingsWizard
 					case SyncDestinationConfiguration.ProfileType.Documents:
 						return ResourceLoader.GetImage("document_128x128.png");
 
-					case SyncDestinationConfiguration.ProfileType.CUSTOMIZED_OWN_FILE:
+					case SyncDestinationConfiguration.ProfileType.Default:
                         return ResourceLoader.GetImage("settings_128x128.png");
 
 					default:
@@ -242,7 +242,7 @@ namespace MediaSync.PageProperties.SyncSettingsWizard
 
                 //custom category is specified to sync all files which are not specified in the other file types.
                 //therefore it is not possible to define a custom list of allowed file extenstions.
-                if (CategoryType == SyncDestinationConfiguration.ProfileType.CUSTOMIZED_OWN_FILE) return false;
+                if (CategoryType == SyncDestinationConfiguration.ProfileType.Default) return false;
                 
                 return true;
             }
@@ -311,7 +311,7 @@ namespace MediaSync.PageProperties.SyncSettingsWizard
 						return Lang._("MediaSync.SyncSettingsWizard.CategoryPage.TargetPathNote.Videos", "Select the folder where the video files should be stored.");
 					case SyncDestinationConfiguration.ProfileType.Documents:
 						return Lang._("MediaSync.SyncSettingsWizard.CategoryPage.TargetPathNote.Documents", "Select the folder where document files should be stored.");
-					case SyncDestinationConfiguration.ProfileType.CUSTOMIZED_OWN_FILE:
+					case SyncDestinationConfiguration.ProfileType.Default:
 						return Lang._("MediaSync.SyncSettingsWizard.CategoryPage.TargetPathNote.AllFiles", "Select the folder where all other file types should be stored.");
 					default:
 						return Lang._("MediaSync.SyncSettingsWizard.CategoryPage.TargetPathNote.Common", "Select the folder where the files should be stored.");
@@ -329,7 +329,7 @@ namespace MediaSync.PageProperties.SyncSettingsWizard
 			{
                 if (IsDesignTime) return null;
 
-				if (CategoryType == SyncDestinationConfiguration.ProfileType.CUSTOMIZED_OWN_FILE)
+				if (CategoryType == SyncDestinationConfiguration.ProfileType.Default)
 				{
 					return Lang._("MediaSync.SyncSettingsWizard.CategoryPage.NotChangeableFileExtensionsNote.AllFiles", "This category syncs all files to the given target folder that are not covered by another activated file type.");
 				}
@@ -464,7 +464,7 @@ namespace MediaSync.PageProperties.SyncSettingsWizard
 					m_targetUri = Pathes.NativePathToUri(GetFolderPath(Environment.SpecialFolder.Personal) + deviceRelativeDestinationPath);
 					break;
 
-				case SyncDestinationConfiguration.ProfileType.CUSTOMIZED_OWN_FILE:
+				case SyncDestinationConfiguration.ProfileType.Default:
 					tempDefaultExtensions = new List<String>(1) { ".*" };
 					// Overwritten below by the joined list, which gives the same ".*\.(.*)$".
 					m_sAllowedFilesRegEx = ".*\\.(.*)$";

@@ -41,11 +41,11 @@ namespace MediaSync.PageProperties.SyncSettingsWizard
             if (IsDesignTime)
             {
                 this.m_configListItems.Add(new ConfigurationSummaryListItem(
-                    MediaSync.Interop.Classes.SyncDestinationConfiguration.ProfileType.RECOGNIZED_PICTURES,
+                    MediaSync.Interop.Classes.SyncDestinationConfiguration.ProfileType.Images,
                     ".*\\.(ai|ami|ani|apx|blend|bmp|bpx|brk|bw|cal|cals|cbr|cbz|cdr|cgm|cmx|cpt|dds|des|design|dgn|dng|dvg|dwf|dwg|dxf|dxf|emf|exif|exr|fh1|fh10|fh11|fh2|fh3|fh4|fh5|fh6|fh7|fh8|fh9|fpx|fxo|fxs|gbr|gbr|ger|gif|giff|gpl|hdp|icb|ico|iff|ilbm|j2c|j2k|jfif|jp2|jpc|jpe|jpeg|jpg|jpx|jxr|kdc|koa|lbm|mac|miff|msk|odg|pam|pat|pcd|pct|pcx|pdb|pdd|pdn|pfm|pgm|pic|pix|pld|png|pnm|ppm|psb|psd|psp|pspimage|qti|qtif|raw|rgb|rgba|rgbe|sgi|skp|stp|svg|sxd|tga|thm|tif|tiff|wdp|webp|wmf|xar|xcf|yuv)$"));
 
                 this.m_configListItems.Add(new ConfigurationSummaryListItem(
-                    MediaSync.Interop.Classes.SyncDestinationConfiguration.ProfileType.RECOGNIZED_MUSIC,
+                    MediaSync.Interop.Classes.SyncDestinationConfiguration.ProfileType.Music,
                     ".*\\.(aif|aiff|aifc|ief|snd|wav|opus|asx|mid|midi|rmi|m4a|aac|flac|fla|ggf|ogg|ape|ra|ram|mka|wma|wpl|ac3|mp1|mp2|mpa|mp3|m3u|amr|pcm|au|pac|ofr|osq|tta|wv|wvc|mod|mpc|mp+|mpp|shn|vqf)$"));
             }
         }

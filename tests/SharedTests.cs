@@ -38,6 +38,7 @@ namespace MediaSync.Tests
             Assert.StartsWith("<MediaSyncer version=\"1\">", File.ReadAllText(config));
             Assert.Equal("Old stick", new SyncConfiguration(new Peru.Uri(configUri)).DeviceName);
             Assert.Equal("de-de", EvmeNexManager.CurrentLanguage.FullID);
+            Registry.CurrentUser.DeleteSubKeyTree(ProductRegistryKey + @"\Devices\old-device-1");
         }
 
         [Fact]

@@ -9,7 +9,7 @@ using static MediaSync.Shared.WindowsSystemInterop;
 using IxveNo;
 using System.IO;
 using MediaSync.Shared.Types;
-using IxveNo.IxveNo2;
+using static IxveNo.JalmeLor;
 using DorbeLix.Interop;
 using System.Windows.Media.Imaging;
 using MediaSyncTray.Classes;
@@ -206,9 +206,8 @@ namespace MediaSyncTray
 
             this.Text = "MediaSyncTrayMain"; // This title is searched for by external apps!
 
-            // OnRun is a static event, so this subscription keeps the form reachable for as long
-            // as the event holds it.
-            MediaSyncTray.Classes.AshForm.OnRun += new EventHandler(MainForm_OnRun);
+            // OnRun is raised by Run before the message loop starts.
+            this.OnRun += new EventHandler(MainForm_OnRun);
             
         }
         #endregion
@@ -334,15 +333,15 @@ namespace MediaSyncTray
 
                             switch(menuID)
                             {
-                                case AinetMenuID.AinetMenuID_BuyNow:
+                                case AinetMenuID.BuyNow:
                                     webTarget = "buynow";
                                     break;
                                 
-                                case AinetMenuID.AinetMenuID_MoreDownloads:
+                                case AinetMenuID.MoreDownloads:
                                     webTarget = "moredownloads";
                                     break;
                                 
-                                case AinetMenuID.AinetMenuID_Marketplace:
+                                case AinetMenuID.Marketplace:
                                     webTarget = "marketplace";
                                     break;
                             }
@@ -375,19 +374,19 @@ namespace MediaSyncTray
                             {
                                 log.Info("MainForm received WM_COPYDATA -> cmd ExecuteIxveNoMenuItemId: wrong WParam");
 
-                                m.Result = new IntPtr((int)AinetResult.AinetResult_Failed_AnyFailure);
+                                m.Result = new IntPtr((int)AinetResult.Error);
 
                                 return;
                             }
 
                             AinetMenuID ainetMenuID = (AinetMenuID)Enum.Parse(typeof(AinetMenuID), m.WParam.ToInt32().ToString());
 
-                            // The NoEntry ID cannot be executed and is refused the same way.
-                            if (ainetMenuID == AinetMenuID.AinetMenuID_NoEntry)
+                            // The separator ID cannot be executed and is refused the same way.
+                            if (ainetMenuID == AinetMenuID.Seperator)
                             {
                                 log.Info("MainForm received WM_COPYDATyA -> cmd ExecuteIxveNoMenuItemId: WParam Seperator");
 
-                                m.Result = new IntPtr((int)AinetResult.AinetResult_Failed_AnyFailure);
+                                m.Result = new IntPtr((int)AinetResult.Error);
 
                                 return;
                             }
@@ -477,17 +476,17 @@ namespace MediaSyncTray
             niMyPelmerelMenuItem.Text = Lang._("MediaSyncTray.NotifyIcon.ContextMenu.MyPelmerel", "My Pelmerel");
 
             niMyPelmerelMenuItem.DropDownItems.Clear();
-            IxveNoHelper.AddIxveNoContextMenuItems(this.niMyPelmerelMenuItem, AinetMenuType.AinetMenuType_MyAin, false);
+            IxveNoHelper.AddIxveNoContextMenuItems(this.niMyPelmerelMenuItem, AinetMenuType.MyPelmerel, false);
             niMyPelmerelMenuItem.Visible = niMyPelmerelMenuItem.DropDownItems.Count > 0;
 
             // The two fixed items are added first, so they stay ahead of the IxveNo entries.
             niSettingsMenuItem.DropDownItems.Clear();
             niSettingsMenuItem.DropDownItems.Add(niLanguageMenuItem);
             niSettingsMenuItem.DropDownItems.Add(niManageDevicesMenuItem);
-            IxveNoHelper.AddIxveNoContextMenuItems(this.niSettingsMenuItem, AinetMenuType.AinetMenuType_Settings, true);
+            IxveNoHelper.AddIxveNoContextMenuItems(this.niSettingsMenuItem, AinetMenuType.Settings, true);
 
             niHelpMenuItem.DropDownItems.Clear();
-            IxveNoHelper.AddIxveNoContextMenuItems(this.niHelpMenuItem, AinetMenuType.AinetMenuType_Help, false);
+            IxveNoHelper.AddIxveNoContextMenuItems(this.niHelpMenuItem, AinetMenuType.Help, false);
             // Visibility is decided before the separator and About are added, so Help shows only
             // when IxveNo supplied entries. About alone keeps it hidden.
             niHelpMenuItem.Visible = niHelpMenuItem.DropDownItems.Count > 0;
@@ -550,7 +549,7 @@ namespace MediaSyncTray
                 {
                     if (AppHelper.updateLanguageIfNeeded())
                     {
-                        AppHelper.PostMessageToWindowWithTitle(Allezo.ApplicationName, Messages.WM_MEDIASYNC_UPDATE_LANGUAGE, IntPtr.Zero, IntPtr.Zero, true);
+                        AppHelper.PostMessageToWindowWithTitle(MediaSyncProcess.MAIN_WINDOW_TITLE, Messages.WM_MEDIASYNC_UPDATE_LANGUAGE, IntPtr.Zero, IntPtr.Zero, true);
                     }
                 }
             );

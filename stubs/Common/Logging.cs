@@ -1,6 +1,6 @@
 // Stand-in for the logging, helper and crash-handler parts of the maker's shared library Common,
 // which can't be had: the members the product calls, written from those callers. Log and crash-log
-// files are real, in <local app data>/<program>/Logs.
+// files are real, in <local app data>/MediaSync/Logs.
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -68,7 +68,8 @@ namespace Common.Logging.Classes
         {
             get
             {
-                string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Program, "Logs");
+                // one folder for the product's programs, so the tray finds MediaSync's crash logs
+                string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "MediaSync", "Logs");
                 Directory.CreateDirectory(folder);
                 return folder;
             }
@@ -153,10 +154,24 @@ namespace Common
         /// <summary>Ends every other running instance of the given program file.</summary>
         public static void FindAndKillProcess(string sExeName)
         {
-            string name = Path.GetFileNameWithoutExtension(sExeName);
             int self = Process.GetCurrentProcess().Id;
-            foreach (Process process in Process.GetProcessesByName(name).Where(p => p.Id != self))
+            foreach (Process process in Process.GetProcesses().Where(p => p.Id != self && Runs(p, sExeName)))
                 process.Kill();
+        }
+
+        // A program runs as a process of its own name or, under Mono, as the runtime's argument.
+        private static bool Runs(Process process, string sExeName)
+        {
+            try
+            {
+                string cmdline = "/proc/" + process.Id + "/cmdline";
+                return string.Equals(process.ProcessName, Path.GetFileNameWithoutExtension(sExeName), StringComparison.OrdinalIgnoreCase)
+                    || (process.ProcessName.StartsWith("mono") && File.ReadAllText(cmdline).Split('\0').Any(a => string.Equals(Path.GetFileName(a), sExeName, StringComparison.OrdinalIgnoreCase)));
+            }
+            catch (Exception)
+            {
+                return false; // the process ended meanwhile
+            }
         }
 
         public static string GetFilenameFromUri(Peru.Uri uri)

@@ -2,6 +2,7 @@
 // which can't be had: the members MediaSync calls, written from those callers, in plain working
 // form.
 using System.Windows;
+using System.Windows.Navigation;
 using System.Windows.Threading;
 
 namespace Common
@@ -13,6 +14,7 @@ namespace Common
     {
         public event AshStartupEventHandler BeforeStartup;
         public event AshStartupEventHandler AfterStartup;
+        private bool m_bStartupRefused;
 
         /// <summary>
         /// BeforeStartup, the Startup event, then AfterStartup; a step that answers false shuts
@@ -28,9 +30,17 @@ namespace Common
             }
             if (!bGoOn)
             {
-                StartupUri = null;
+                m_bStartupRefused = true;
                 Shutdown();
             }
+        }
+
+        /// <summary>WPF navigates to the StartupUri after OnStartup; after a refused step it loads nothing.</summary>
+        protected override void OnNavigating(NavigatingCancelEventArgs e)
+        {
+            if (m_bStartupRefused)
+                e.Cancel = true;
+            base.OnNavigating(e);
         }
 
         /// <summary>Runs the work queued on the dispatcher down to background priority.</summary>

@@ -176,15 +176,13 @@ namespace MediaSync.Pages
 			// Set the path of used syncer config to the syncer.
 			MediaSyncHelper.CurrentDevice.ConfigFile = this.PageSettings.ConfigurationFileUri;
 			
-			// store config file for current device in registry
-			RegistryManager.DeviceData.SetConfigUri(this.PageSettings.ConfigurationFileUri);
-			
 			// Update configfile for startup window
 			AppHelper.setAppArgument(ArgumentList.ARG_CONFIGURATION_URI, this.PageSettings.ConfigurationFileUri.ToString());
             
-			// store autoexecutebit for current device in registry
-			if(MediaSyncHelper.CurrentDevice.ID != null)
+			// store config file and autoexecutebit for current device in registry
+			if(!string.IsNullOrEmpty(MediaSyncHelper.CurrentDevice.ID))
 			{
+				RegistryManager.DeviceData.SetConfigUri(this.PageSettings.ConfigurationFileUri);
 				// DoAutoExecute is only ever set to true on this page, so "Sync now" never clears
 				// an auto-execute flag already read from the registry.
 				RegistryManager.DeviceData.SetAutoExecuted(PageSettings.DoAutoExecute);                

@@ -86,7 +86,12 @@ namespace MediaSync.Pages
                 if (!m_wizardProperties.isCategorySelected(nType))
                     continue;
                 if (!m_categoryPages.ContainsKey(nType))
+                {
                     m_categoryPages[nType] = new CategoryPage(nType, m_wizardProperties);
+                    // The other pages' extension checks read this category's configuration before its page is visited
+                    if (!m_wizardProperties.hasCategoryConfiguration(nType))
+                        m_categoryPages[nType].OnLeave(true);
+                }
                 pages.Add(m_categoryPages[nType]);
             }
             pages.Add(m_summaryPage);
@@ -99,7 +104,7 @@ namespace MediaSync.Pages
 
         /// <summary>
         /// Saves the configuration (a new one as &lt;device id&gt;.xml in the user's application data)
-        /// and stores its URI for the device.
+        /// and stores its URI and the name given in the wizard for the device.
         /// </summary>
         private void OnFinish()
         {
@@ -118,6 +123,7 @@ namespace MediaSync.Pages
                 return;
             }
             RegistryManager.DeviceData.SetConfigUri(configUri, device.ID);
+            RegistryManager.DeviceData.SetUserFriendlyDeviceName(m_wizardProperties.UserFriendlyDeviceName, device.ID);
             RegistryManager.DeviceData.SetState(RegistryManager.DeviceState.Known, device.ID);
             ReturnToCaller(DeviceOverviewPageProperties.DisplayState.ConfigStored);
         }

@@ -1,9 +1,12 @@
 // MediaSync (003) through its own classes, as far as they run without WPF: the arguments the tray
-// starts it with, and the sync a SyncerThread runs on folders the test makes.
+// starts it with, the wizard's settings, and the sync a SyncerThread runs on folders the test makes.
+using System;
 using System.IO;
 using System.Threading;
 using MediaSync.Classes;
 using MediaSync.Interop.Classes;
+using MediaSync.PageProperties;
+using MediaSync.PageProperties.SyncSettingsWizard;
 using Peru;
 using Xunit;
 using ErrorId = MediaSync.Interop.Classes.MediaSyncer.ErrorId;
@@ -29,6 +32,28 @@ namespace MediaSync.Tests
             Assert.False(flags.getValue<bool>(ArgumentList.ARG_EDIT_LANGUAGE));
             Assert.False(flags.getValue<bool>(ArgumentList.ARG_DEBUG));
             Assert.Equal("file:///home/me/a%20b.xml", flags.getValue<string>(ArgumentList.ARG_CONFIGURATION_URI));
+        }
+
+        [Fact]
+        public void WizardBuildsTheConfigurationOfTheTickedCategories()
+        {
+            Assert.Contains("mp3", new CategoryPageProperties(ProfileType.Music, null).AllowedFileExtensions.Split(','));
+
+            var wizard = new SyncSettingsWizardProperties("Stick", null, "Stick");
+            wizard.setCategoryConfiguration(ProfileType.Images, new SyncDestinationConfiguration(@".*\.(jpg)$", Pathes.NativePathToUri(NewFolder("pictures")), ProfileType.Images));
+            wizard.setCategorySelected(ProfileType.Images, true);
+            Assert.Equal(1, wizard.CurrentConfig.getSyncDestinationProfilesCount());
+            wizard.setCategorySelected(ProfileType.Images, false);
+            Assert.Equal(0, wizard.CurrentConfig.getSyncDestinationProfilesCount());
+
+            // A page's properties that its page has dropped are collected, language switches or not.
+            WeakReference dropped = null;
+            var thread = new Thread(() => dropped = new WeakReference(new SyncSettingsWizardProperties("Stick", null, "Stick")));
+            thread.Start();
+            thread.Join();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            Assert.False(dropped.IsAlive);
         }
 
         private static SyncerThread RunSync(Peru.Uri config)

@@ -136,11 +136,11 @@ namespace MediaSync.Classes
         #region Overrides
 
         /// <summary>
-        /// Overridden empty because none of this item's texts are re-read on a language change.
+        /// Only the category title is translated; the AllowedExtensions are not.
         /// </summary>
         protected override void On_EvmeNexManager_LanguageChanged(object sender, EventArgs e)
         {
-            //  nothing to do here because the AllowedExtensions are not translated
+            NotifyChange("CategoryTitle");
         }
 
         #endregion

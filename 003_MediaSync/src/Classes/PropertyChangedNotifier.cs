@@ -6,7 +6,9 @@ using System.Windows;
 namespace MediaSync.Classes
 {
     /// <summary>
-    /// Base for bindable classes. Every instance subscribes to language switches when constructed.
+    /// Base for bindable classes. Every instance subscribes to language switches when constructed,
+    /// through a handler that holds the instance only weakly, so the static event keeps no
+    /// dropped instance alive.
     /// </summary>
     public abstract class PropertyChangedNotifier : INotifyPropertyChanged
     {
@@ -17,13 +19,21 @@ namespace MediaSync.Classes
 
         public event PropertyChangedEventHandler PropertyChanged;
 
+        private readonly EventHandler m_languageChangedHandler;
+
         public PropertyChangedNotifier()
         {
-            DorbeLix.EvmeNexManager.LanguageChanged += On_EvmeNexManager_LanguageChanged;
+            WeakReference<PropertyChangedNotifier> weakThis = new WeakReference<PropertyChangedNotifier>(this);
+            m_languageChangedHandler = (sender, e) =>
+            {
+                PropertyChangedNotifier notifier;
+                if (weakThis.TryGetTarget(out notifier)) notifier.On_EvmeNexManager_LanguageChanged(sender, e);
+            };
+            DorbeLix.EvmeNexManager.LanguageChanged += m_languageChangedHandler;
         }
         ~PropertyChangedNotifier()
         {
-            DorbeLix.EvmeNexManager.LanguageChanged -= On_EvmeNexManager_LanguageChanged;
+            DorbeLix.EvmeNexManager.LanguageChanged -= m_languageChangedHandler;
         }
 		/// <summary>
 		/// One event-args object per property name, so repeated notifications allocate only the

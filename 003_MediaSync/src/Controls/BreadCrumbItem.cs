@@ -26,9 +26,9 @@ namespace MediaSync.Controls
             // The callback is registered only on this type's property, so d is always a
             // BreadCrumbItem.
             BreadCrumbItem sender = d as BreadCrumbItem;
-            // Writing back the value just stored is not a change, so WPF raises no further
-            // callback and this does not recurse.
-            sender.StepNumber = e.NewValue;
+            // SetCurrentValue keeps a binding or style as the value's source; the value just
+            // stored is no change, so WPF raises no further callback and this does not recurse.
+            sender.SetCurrentValue(StepNumberProperty, e.NewValue);
         }
 
         public static readonly DependencyProperty IsActiveProperty = DependencyProperty.Register("IsActive", typeof(bool), typeof(BreadCrumbItem), new PropertyMetadata(false, new PropertyChangedCallback(OnIsActiveChanged)));
@@ -43,7 +43,7 @@ namespace MediaSync.Controls
         {
             BreadCrumbItem sender = d as BreadCrumbItem;
             // NewValue is always a bool because the property is registered as bool.
-            sender.IsActive = (bool)e.NewValue;
+            sender.SetCurrentValue(IsActiveProperty, (bool)e.NewValue);
         }
     }
 }

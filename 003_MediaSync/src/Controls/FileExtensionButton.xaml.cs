@@ -28,7 +28,7 @@ namespace MediaSync.Controls
 		public static void OnContentChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
 			var btn = ((FileExtensionButton) d);
-			btn.Content = e.NewValue;
+			btn.SetCurrentValue(ContentProperty, e.NewValue);
 		}
 
 		public object Content
@@ -54,7 +54,7 @@ namespace MediaSync.Controls
 		public static void OnExtensionEditButtonStyleChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
 			var view = ((FileExtensionButton) d);
-			view.ExtensionEditButtonStyle = (Style) e.NewValue;
+			view.SetCurrentValue(ExtensionEditButtonStyleProperty, (Style) e.NewValue);
 		}
 
 		public Style ExtensionEditButtonStyle
@@ -81,7 +81,7 @@ namespace MediaSync.Controls
 		public static void OnExtensionDeleteButtonStyleChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
 			var view = ((FileExtensionButton)d);
-			view.ExtensionDeleteButtonStyle = (Style)e.NewValue;
+			view.SetCurrentValue(ExtensionDeleteButtonStyleProperty, (Style)e.NewValue);
 		}
 
 		public Style ExtensionDeleteButtonStyle

@@ -47,13 +47,13 @@ namespace MediaSync.Controls
         }
 
         /// <summary>
-        /// Writes back the value the property already holds. WPF raises no further change callback
-        /// for an equal value.
+        /// Writes back the value the property already holds, as a current value that keeps a
+        /// binding. WPF raises no further change callback for an equal value.
         /// </summary>
         public static void OnTitleChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             MediaSyncHeaderControl control = (MediaSyncHeaderControl)d;
-            control.Title = e.NewValue;
+            control.SetCurrentValue(TitleProperty, e.NewValue);
         }
         #endregion properties
     }

@@ -33,9 +33,9 @@ namespace MediaSync.Controls
         {
             UriIconControl iconControl = (UriIconControl)d;
             
-            // Routes binding and style changes through the CLR setter so UpdateIcon runs for them
-            // too; re-setting the same value raises no second callback.
-            iconControl.Uri = (Peru.Uri)e.NewValue;
+            // Binding and style changes don't pass the CLR setter, so the icon is updated here
+            // too, without a local value that would replace the binding.
+            iconControl.UpdateIcon();
         }
  
         public static readonly DependencyProperty UsePeruFileSystemIconsProperty = DependencyProperty.Register(
@@ -56,7 +56,7 @@ namespace MediaSync.Controls
         {
             UriIconControl iconControl = (UriIconControl)d;
             
-            iconControl.UsePeruFileSystemIcons = (bool)e.NewValue;
+            iconControl.UpdateIcon();
         }     
 
         #endregion
@@ -138,7 +138,7 @@ namespace MediaSync.Controls
                 image.BeginInit();
                 // Pack URI into this application's Resources folder, so the name must match an
                 // embedded resource file.
-                image.UriSource = new System.Uri(@"pack://application:,,/Resources/" + sIconName);
+                image.UriSource = new System.Uri(@"pack://application:,,,/Resources/" + sIconName);
                 image.EndInit();
                 // Frozen so the image can be shared and used from any thread; a failed load
                 // returns null and leaves no icon.

@@ -75,8 +75,8 @@ namespace MediaSync.Dialogs
         {
             InputBox view = (InputBox)d;
             // Setting the value it already holds raises no further change, so this does not
-            // recurse.
-            view.Header = e.NewValue;
+            // recurse; as a current value it keeps a style or binding in place.
+            view.SetCurrentValue(HeaderProperty, e.NewValue);
         }
 
         /// <summary>
@@ -103,7 +103,7 @@ namespace MediaSync.Dialogs
         public static void OnHeadlineTextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             InputBox view = (InputBox)d;
-            view.HeadlineText = e.NewValue;
+            view.SetCurrentValue(HeadlineTextProperty, e.NewValue);
         }
 
         /// <summary>
@@ -129,7 +129,7 @@ namespace MediaSync.Dialogs
         public static void OnHeadlineTextBlockStyleChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             InputBox view       = (InputBox)d;
-            view.HeadlineTextBlockStyle = (Style)e.NewValue;
+            view.SetCurrentValue(HeadlineTextBlockStyleProperty, (Style)e.NewValue);
         }
         
         public static readonly DependencyProperty InputTextBoxStyleProperty =
@@ -154,7 +154,7 @@ namespace MediaSync.Dialogs
         public static void OnInputTextBoxStyleChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             InputBox view = (InputBox)d;
-            view.InputTextBoxStyle = (Style)e.NewValue;
+            view.SetCurrentValue(InputTextBoxStyleProperty, (Style)e.NewValue);
         }
         
         public static readonly DependencyProperty ButtonGridStyleProperty =
@@ -179,7 +179,7 @@ namespace MediaSync.Dialogs
         public static void OnButtonGridStyleChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             InputBox view = (InputBox)d;
-            view.ButtonGridStyle = (Style)e.NewValue;
+            view.SetCurrentValue(ButtonGridStyleProperty, (Style)e.NewValue);
         }
     }
 }

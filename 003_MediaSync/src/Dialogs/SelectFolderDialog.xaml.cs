@@ -42,14 +42,13 @@ namespace MediaSync.Dialogs
                                                                     new PropertyChangedCallback(OnWindowTitleChanged)));
 
         /// <summary>
-        /// Bindings change the value through this callback, not the CLR setter, so the setter is
-        /// called again here to refresh Title. Setting the same value again raises no further
-        /// change callback.
+        /// Bindings change the value through this callback, not the CLR setter, so Title is
+        /// refreshed here too, without a local value that would replace the binding.
         /// </summary>
         public static void OnWindowTitleChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var senderWindow = (SelectFolderDialog)d;
-            senderWindow.WindowTitle = (TranslationObject)e.NewValue;
+            senderWindow.UpdateRealWindowTitle((TranslationObject)e.NewValue);
         }
 
         /// <summary>
@@ -89,13 +88,13 @@ namespace MediaSync.Dialogs
                                                                     new PropertyChangedCallback(OnHeaderChanged)));
 
         /// <summary>
-        /// Goes through the CLR setter like the title callback. This property hides the base Header
-        /// through 'new'.
+        /// Keeps the value as a current value, like the title callback keeps its binding. This
+        /// property hides the base Header through 'new'.
         /// </summary>
         public static void OnHeaderChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var senderWindow = (SelectFolderDialog)d;
-            senderWindow.Header = e.NewValue;
+            senderWindow.SetCurrentValue(HeaderProperty, e.NewValue);
         }
 
         /// <summary>

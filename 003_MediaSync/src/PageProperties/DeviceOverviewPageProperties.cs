@@ -224,14 +224,13 @@ namespace MediaSync.PageProperties
             set
             {
                 // Remembers whether a Uri was set before, so the dependent properties are notified
-                // only on the first assignment.
+                // whenever a config file was or now is known.
                 bool b = (m_configurationFileUri != null);
                 m_configurationFileUri = value;
 
                 NotifyChange("ConfigurationFileUri");
 
-                // called for the firstt time?
-                if (b == false && this.HasConfigurationFile == true)
+                if (b == true || this.HasConfigurationFile == true)
                 {
                     NotifyChange("HasConfigurationFile");
                     NotifyChange("PageTitle");

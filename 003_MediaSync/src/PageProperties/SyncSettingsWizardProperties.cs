@@ -177,6 +177,8 @@ namespace MediaSync.PageProperties
         public void setCategorySelected(SyncDestinationConfiguration.ProfileType nType, bool bSelected)
         {
             m_aCheckedCategories[nType] = bSelected;
+            // The set of categories changes the configuration, so the cached one is dropped
+            m_currentConfig = null;
         }
 
         public SyncConfiguration CurrentConfig

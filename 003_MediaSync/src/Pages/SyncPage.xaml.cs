@@ -210,7 +210,8 @@ namespace MediaSync.Pages
                 this.m_syncerThread.StopOnError = false;
 			}
 			
-			// Hook sync complete routine
+			// Hook sync complete routine, once however often the page is loaded
+            this.m_syncerThread.OnCompleted -= new System.ComponentModel.RunWorkerCompletedEventHandler(this.OnSyncCompleted);
             this.m_syncerThread.OnCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.OnSyncCompleted);
 			
 			// Make sync visible if it isn't

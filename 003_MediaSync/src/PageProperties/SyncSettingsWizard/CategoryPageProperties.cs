@@ -180,9 +180,9 @@ namespace MediaSync.PageProperties.SyncSettingsWizard
 				//put ALL FILES placeholder back to original
 				sInFileExtensions = sInFileExtensions.Replace(".-ALL FILES-.", ".*");
 
-				// The prefix and suffix are added before the comma trim, so leading or trailing
-				// commas sit inside the parentheses and are not removed by that trim. They become
-				// "|" inside the group instead.
+				// Leading or trailing commas are trimmed before the prefix and suffix are added, so
+				// they leave no empty alternative inside the group.
+				sInFileExtensions = sInFileExtensions.Trim(new char[] { ',' });
 				if (!sInFileExtensions.StartsWith(".*\\.("))
 				{
 					sInFileExtensions = ".*\\.(" + sInFileExtensions;
@@ -193,7 +193,6 @@ namespace MediaSync.PageProperties.SyncSettingsWizard
 					sInFileExtensions = sInFileExtensions + ")$";
 				}
 
-				sInFileExtensions = sInFileExtensions.Trim(new char[] { ',' });
 				sInFileExtensions = sInFileExtensions.Replace(",", "|").Replace("||", "|");
 
 				// Comparing the normalized regex avoids a change notification and cache reset when
@@ -410,8 +409,7 @@ namespace MediaSync.PageProperties.SyncSettingsWizard
 		}
 
 		/// <summary>
-		/// Sets the category defaults. wizardProperties is dereferenced here without a null check,
-		/// even though the constructor tests it for null afterwards.
+		/// Sets the category defaults. Without wizardProperties the folder has no device part.
 		/// </summary>
 		private void init(SyncDestinationConfiguration.ProfileType nType, SyncSettingsWizardProperties wizardProperties)
 		{
@@ -420,10 +418,10 @@ namespace MediaSync.PageProperties.SyncSettingsWizard
 			m_bUseOwnFileExtensions = false;
 
 
-			String uniqueUserFolderPart = wizardProperties.UserFriendlyDeviceName;
+			String uniqueUserFolderPart = wizardProperties != null ? wizardProperties.UserFriendlyDeviceName : null;
 			// Falls back to the device name when no friendly name is set. A "-" separator is added
 			// only if some name was found.
-			if (uniqueUserFolderPart == null || uniqueUserFolderPart.Length <= 0)
+			if ((uniqueUserFolderPart == null || uniqueUserFolderPart.Length <= 0) && wizardProperties != null)
 			{
 				uniqueUserFolderPart = wizardProperties.DeviceInformation.Name;
 			}
@@ -435,7 +433,7 @@ namespace MediaSync.PageProperties.SyncSettingsWizard
 
 			// For example a device named "Cam" with serial "123" gives "/<app name>/Cam-123/",
 			// which is appended under the category's special folder.
-			String deviceRelativeDestinationPath = "/" + Allezo.ApplicationName + "/" + uniqueUserFolderPart + wizardProperties.DeviceInformation.SerialNumber + "/";
+			String deviceRelativeDestinationPath = "/" + Allezo.ApplicationName + "/" + uniqueUserFolderPart + (wizardProperties != null ? wizardProperties.DeviceInformation.SerialNumber : "") + "/";
 			// Invalid characters in the device name or serial are cleaned here, before the path
 			// becomes a Uri.
 			deviceRelativeDestinationPath = Peru.System.FixInvalidCharsInPath(deviceRelativeDestinationPath, "", false);
@@ -519,22 +517,22 @@ namespace MediaSync.PageProperties.SyncSettingsWizard
 				}
 
 				// An undefined special folder is emulated as a subfolder named after the enum
-				// value under Personal. For example, MyPictures maps to "<Personal>\MyPictures".
-				if (folderType != Environment.SpecialFolder.Personal) sPath = sPath + "\\" + folderType.ToString();
+				// value under Personal. For example, MyPictures maps to "<Personal>/MyPictures".
+				if (folderType != Environment.SpecialFolder.Personal) sPath = sPath + System.IO.Path.DirectorySeparatorChar + folderType.ToString();
 			}
 
 			return sPath;
 		}
 
 		/// <summary>
-		/// Only the localized texts are refreshed. NotChangeableFileExtensionsNote is not notified
-		/// here.
+		/// Only the localized texts are refreshed.
 		/// </summary>
 		protected override void On_EvmeNexManager_LanguageChanged(object sender, EventArgs e)
 		{
 			NotifyChange("WizardPageTitle");
 			NotifyChange("TargetPathNote");
 			NotifyChange("DefaultFileExtensionsText");
+			NotifyChange("NotChangeableFileExtensionsNote");
 		}
 	}
 }

@@ -125,7 +125,8 @@ namespace MediaSync.PageProperties.SyncSettingsWizard
             // and appended after every other selected category.
             foreach(MediaSync.Interop.Classes.SyncDestinationConfiguration.ProfileType cfgType in Enum.GetValues(typeof(MediaSync.Interop.Classes.SyncDestinationConfiguration.ProfileType)))
             {
-                if (wizardProperties.isCategorySelected(cfgType))
+                // As in CurrentConfig, a selected category without a configuration is skipped.
+                if (wizardProperties.isCategorySelected(cfgType) && wizardProperties.hasCategoryConfiguration(cfgType))
                 {
                     if (cfgType == MediaSync.Interop.Classes.SyncDestinationConfiguration.ProfileType.MOVE_SELECTED_FILES)
                     {

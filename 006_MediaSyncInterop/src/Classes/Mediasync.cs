@@ -531,7 +531,7 @@ namespace MediaSync.Interop.Classes
         
         public override OperationResult run(SyncOperationProgressCallback callback = null)
         {
-            return Current.run(null);
+            return Current.run(callback);
         }
 
         /// <summary>

@@ -52,8 +52,8 @@ namespace DorbeLix.Interop
         {
             get
             {
-                var target = weakTarget.Target as DependencyObject;
-                var property = weakProperty.Target as DependencyProperty;
+                var target = weakTarget != null ? weakTarget.Target as DependencyObject : null;
+                var property = weakProperty != null ? weakProperty.Target as DependencyProperty : null;
                 return target != null && property != null;
             }
         }
@@ -96,8 +96,8 @@ namespace DorbeLix.Interop
 
         private void updateTranslation()
         {
-            var target = weakTarget.Target as DependencyObject;
-            var property = weakProperty.Target as DependencyProperty;
+            var target = weakTarget != null ? weakTarget.Target as DependencyObject : null;
+            var property = weakProperty != null ? weakProperty.Target as DependencyProperty : null;
             if (target == null || property == null)
                 return;
 
@@ -135,7 +135,7 @@ namespace DorbeLix.Interop
         {
             get
             {
-                if (weakTarget.IsAlive)
+                if (weakTarget != null && weakTarget.IsAlive)
                     return (DependencyObject)weakTarget.Target;
                 else
                     return null;

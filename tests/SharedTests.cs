@@ -26,6 +26,9 @@ namespace MediaSync.Tests
             string configUri = Peru.Pathes.NativePathToUri(config).ToString();
             using (RegistryKey device = Registry.CurrentUser.CreateSubKey(ProductRegistryKey + @"\old-device-1"))
                 device.SetValue("Config", configUri);
+            // a device whose config file was deleted since
+            using (RegistryKey device = Registry.CurrentUser.CreateSubKey(ProductRegistryKey + @"\old-device-2"))
+                device.SetValue("Config", Peru.Pathes.NativePathToUri(config + ".deleted").ToString());
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(TestRegistryKey))
                 key.SetValue("RegFormat", 0);
             StoreLanguage("de-de");
@@ -38,7 +41,10 @@ namespace MediaSync.Tests
             Assert.StartsWith("<MediaSyncer version=\"1\">", File.ReadAllText(config));
             Assert.Equal("Old stick", new SyncConfiguration(new Peru.Uri(configUri)).DeviceName);
             Assert.Equal("de-de", EvmeNexManager.CurrentLanguage.FullID);
+            Assert.NotNull(Registry.CurrentUser.OpenSubKey(ProductRegistryKey + @"\Devices\old-device-2"));
+            Assert.Equal(2, Registry.CurrentUser.OpenSubKey(TestRegistryKey).GetValue("RegFormat"));
             Registry.CurrentUser.DeleteSubKeyTree(ProductRegistryKey + @"\Devices\old-device-1");
+            Registry.CurrentUser.DeleteSubKeyTree(ProductRegistryKey + @"\Devices\old-device-2");
         }
 
         [Fact]
@@ -93,6 +99,13 @@ namespace MediaSync.Tests
             RegistryManager.DeviceData.Delete("sn-0001");
             Assert.DoesNotContain("sn-0001", RegistryManager.DeviceData.GetKnownIds());
             Assert.Equal(RegistryManager.DeviceState.Unknown, RegistryManager.DeviceData.GetState("sn-0001"));
+
+            // without an ID and a current device nothing is read or stored
+            AppHelper.CurrentDevice = null;
+            Assert.Equal("", RegistryManager.DeviceData.GetUserFriendlyDeviceName());
+            Assert.Null(RegistryManager.DeviceData.GetConfigUri());
+            RegistryManager.DeviceData.SetState(RegistryManager.DeviceState.Ignored);
+            Assert.Equal(RegistryManager.DeviceState.Unknown, RegistryManager.DeviceData.GetState());
         }
 
         [Fact]
@@ -124,6 +137,7 @@ namespace MediaSync.Tests
             Assert.Equal("1" + sep + "5 KB", AppHelper.GetHumanReadableFileSize(1536));
             Assert.Equal("3 MB", AppHelper.GetHumanReadableFileSize(3L * 1024 * 1024));
             Assert.Equal("2 GB", AppHelper.GetHumanReadableFileSize(2L * 1024 * 1024 * 1024 + 1, 0));
+            Assert.Equal("2048 TB", AppHelper.GetHumanReadableFileSize(2048L * 1024 * 1024 * 1024 * 1024));
         }
 
         [Fact]

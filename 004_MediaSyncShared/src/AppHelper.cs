@@ -211,7 +211,7 @@ namespace MediaSync.Shared
 
             // Stops at TB; larger sizes are shown as a count of TB above 1024. Example: 1536 bytes
             // becomes 1.5 and scale 1, giving "1.5 KB".
-            while (nScale < sEndings.Length && dfFileSizeConverted >= BYTES_IN_KBYTE)
+            while (nScale < sEndings.Length - 1 && dfFileSizeConverted >= BYTES_IN_KBYTE)
             {
                 dfFileSizeConverted /= BYTES_IN_KBYTE;
                 nScale++;

@@ -167,10 +167,13 @@ namespace MediaSync.Shared
                                 {
                                     // copy all keys and values
                                     RecurseCopyKey(keyDeviceGuidRoot, keyDeviceGuid);
+                                    keyDeviceGuid.Close();
 
                                     // delete original key
                                     keyMediaSyncBase.DeleteSubKeyTree(deviceGuid);
                                 }
+
+                                keyDeviceGuidRoot.Close();
                             }
                         }
 
@@ -205,6 +208,7 @@ namespace MediaSync.Shared
                         if (keyDeviceGuidRoot != null)
                         {
                             string sDeviceConfigUri = (string)keyDeviceGuidRoot.GetValue("Config", null);
+                            keyDeviceGuidRoot.Close();
 
                             if (sDeviceConfigUri != null && sDeviceConfigUri.Length > 0)
                             {
@@ -217,8 +221,21 @@ namespace MediaSync.Shared
 
                                     if (sConfURIACP != null && sConfURIACP.Length > 0)
                                     {
-                                        // read file text with ACP to find document encoding
-                                        string sXmlAsACP = File.ReadAllText(sConfURIACP, Encoding.Default);
+                                        // read file text with ACP to find document encoding;
+                                        // a config file that is gone has nothing to update
+                                        string sXmlAsACP;
+                                        try
+                                        {
+                                            sXmlAsACP = File.ReadAllText(sConfURIACP, Encoding.Default);
+                                        }
+                                        catch (FileNotFoundException)
+                                        {
+                                            continue;
+                                        }
+                                        catch (DirectoryNotFoundException)
+                                        {
+                                            continue;
+                                        }
 
                                         // insert version attribute into sConfigXmlACP
                                         if (sXmlAsACP != null && sXmlAsACP.Length > 0 && !sXmlAsACP.Contains(@"version=""") && !sXmlAsACP.Contains("<version>") && !sXmlAsACP.Contains("</version>"))
@@ -293,6 +310,7 @@ namespace MediaSync.Shared
                     return result;
 
                 result.AddRange(keyDevice.GetSubKeyNames());
+                keyDevice.Close();
                 return result;
             }
 
@@ -325,7 +343,7 @@ namespace MediaSync.Shared
                 RegKeyAddress deviceAddress = getRegAddress(REG_KEY_UserFriendlyName, deviceID);
                 string sUserFriendlyName = getValue<string>(deviceAddress, "");
 
-                if (sUserFriendlyName == null || sUserFriendlyName.Length < 1)
+                if (bFallBackToRealName && (sUserFriendlyName == null || sUserFriendlyName.Length < 1))
                 {
                     sUserFriendlyName = GetDeviceName(deviceID);
                 }
@@ -473,7 +491,8 @@ namespace MediaSync.Shared
             {
                 RegKeyAddress deviceAddress = getRegAddress(REG_KEY_State, deviceID);
                 // Deletes the whole device key; the value name of the address is ignored.
-                Registry.CurrentUser.DeleteSubKeyTree(deviceAddress.Key, false);
+                if (deviceAddress != null)
+                    Registry.CurrentUser.DeleteSubKeyTree(deviceAddress.Key, false);
             }
 
 
@@ -507,13 +526,18 @@ namespace MediaSync.Shared
         // generic getter for registry values
         private static T getValue<T>(RegKeyAddress valueAddress, T defaultValue)
         {
+            // no device address: nothing stored
+            if (valueAddress == null)
+                return defaultValue;
+
             // open reg key
             RegistryKey keyBase = Registry.CurrentUser.OpenSubKey(valueAddress.Key);
 
             if (keyBase != null)
             {
                 // The cast throws if the stored kind differs from T, such as a string read as int.
-                return (T)keyBase.GetValue(valueAddress.Value, defaultValue);
+                using (keyBase)
+                    return (T)keyBase.GetValue(valueAddress.Value, defaultValue);
             }
 
             return defaultValue;
@@ -523,9 +547,13 @@ namespace MediaSync.Shared
         // generic setter for registry values
         private static void setValue(RegKeyAddress valueAddress, object newValue)
         {
+            // no device address: nowhere to store
+            if (valueAddress == null)
+                return;
+
             // open reg key
-            RegistryKey keyBase = Registry.CurrentUser.CreateSubKey(valueAddress.Key);
-            keyBase.SetValue(valueAddress.Value, newValue);
+            using (RegistryKey keyBase = Registry.CurrentUser.CreateSubKey(valueAddress.Key))
+                keyBase.SetValue(valueAddress.Value, newValue);
         }
 
 
@@ -533,8 +561,8 @@ namespace MediaSync.Shared
         private static void setValue(RegKeyAddress valueAddress, object newValue, RegistryValueKind valueKind = RegistryValueKind.None)
         {
             // open reg key
-            RegistryKey keyBase = Registry.CurrentUser.CreateSubKey(valueAddress.Key);
-            keyBase.SetValue(valueAddress.Value, newValue, valueKind);
+            using (RegistryKey keyBase = Registry.CurrentUser.CreateSubKey(valueAddress.Key))
+                keyBase.SetValue(valueAddress.Value, newValue, valueKind);
         }
 
 
@@ -559,6 +587,8 @@ namespace MediaSync.Shared
                 RegistryKey keyDestination = destinationKey.CreateSubKey(keyStr);
 
                 RecurseCopyKey(keySource, keyDestination);
+                keySource.Close();
+                keyDestination.Close();
             }
         }
         #endregion

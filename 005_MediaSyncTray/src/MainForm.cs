@@ -226,7 +226,7 @@ namespace MediaSyncTray
             }
             else if (m.Msg == (int)Messages.WM_QUERYENDSESSION)
             {
-                int nSessionEndReason = m.LParam.ToInt32();
+                long nSessionEndReason = m.LParam.ToInt64();
 
                 log.Info("MainForm received WM_QUERYENDSESSION -> Reason: " + nSessionEndReason);
 
@@ -245,7 +245,7 @@ namespace MediaSyncTray
             else if (m.Msg == (int)Messages.WM_ENDSESSION)
             {
                 bool bStillRunning = (m.WParam.ToInt32() > 0); // true, if session NOT ended by the windows system
-                int nSessionEndReason = m.LParam.ToInt32();
+                long nSessionEndReason = m.LParam.ToInt64();
 
                 log.Info("MainForm received WM_ENDSESSION -> " + 
                         bStillRunning.ToString() + 
@@ -636,9 +636,10 @@ namespace MediaSyncTray
 
                 log.Info("MainForm.OnLoad -> start listener");
 
-                m_syncVolumeHandler.Start();
+                if (m_syncVolumeHandler != null)
+                    m_syncVolumeHandler.Start();
 
-                // The tray icon appears only after the listener has started.
+                // The tray icon appears only after the listener, if there is one, has started.
                 notifyIcon.Visible = true;
 
                 if (RegistryManager.IsFirstStart())
@@ -731,6 +732,8 @@ namespace MediaSyncTray
                     // DropDownItems and then continuing the foreach would throw on the next step.
                     // Only the first entry whose URI matches is removed.
                     niConnectedDevicesMenuItem.DropDownItems.Remove(eachMenuItem);
+                    eachMenuItem.Image.Dispose();
+                    eachMenuItem.Dispose();
 
                     UpdateDeviceMenuItems();
 
@@ -809,7 +812,7 @@ namespace MediaSyncTray
         public static Bitmap convertBitmapSourceToBitmap(BitmapSource sourceBitmapSouce)
         {
             Bitmap bitmap;
-            using (MemoryStream outStream = new MemoryStream())
+            MemoryStream outStream = new MemoryStream(); // kept open for the bitmap's lifetime
             {
                 // Encoding to PNG turns the WPF image into a stream GDI+ can read, and it keeps
                 // the alpha channel.

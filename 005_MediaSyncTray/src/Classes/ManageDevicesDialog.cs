@@ -82,7 +82,8 @@ namespace MediaSyncTray.Classes
     static void OnManageDevicesExited(object sender, EventArgs e)
     {
       log.Info("ManageDevicesDialog.OnManageDevicesExited");
-      m_ManageDevicesProcess = null;
+      // Cleared only while it still holds the process that ended, not one started since.
+      System.Threading.Interlocked.CompareExchange(ref m_ManageDevicesProcess, null, sender as System.Diagnostics.Process);
       if (Program.CurrentForm != null)
       {
         Program.CurrentForm.InvokeUpdateDeviceMenuItems();

@@ -517,7 +517,7 @@ namespace MediaSync.PageProperties.SyncSettingsWizard
 				}
 
 				// An undefined special folder is emulated as a subfolder named after the enum
-				// value under Personal. For example, MyPictures maps to "<Personal>/MyPictures".
+				// value under Personal. For example, MyPictures maps to "<Personal>/MyPictures" (with the system's separator).
 				if (folderType != Environment.SpecialFolder.Personal) sPath = sPath + System.IO.Path.DirectorySeparatorChar + folderType.ToString();
 			}
 

@@ -45,7 +45,7 @@ namespace MediaSync
             log.Info("MediaSync - AshApplication_AfterStartup");
             MediaSyncApp.AddProxyLogManager(Peru.LogManager.GetGlobalLogmanagerInstancePtr());
             InitCrashhandler();
-            AppHelper.init(Allezo.WindowsRegistryKey, new ArgumentList(e.Args));
+            AppHelper.init(ProductInfo.WindowsRegistryKey, new ArgumentList(e.Args));
             if (AppHelper.AppArguments != null)
             {
                 if (AppHelper.AppArguments.getValue<bool>(ArgumentList.ARG_DEBUG) && (!System.Diagnostics.Debugger.IsAttached))
@@ -55,7 +55,7 @@ namespace MediaSync
                 if (AppHelper.AppArguments.getValue<bool>(ArgumentList.ARG_EDIT_LANGUAGE))
                 {
                     log.Info("MediaSync - AshApplication_AfterStartup -> Edit Language");
-                    LanguageDialog dialog = new LanguageDialog(Allezo.ObjectName, "",  ""); dialog.Title = Allezo.ApplicationName;
+                    LanguageDialog dialog = new LanguageDialog(ProductInfo.ObjectName, "",  ""); dialog.Title = ProductInfo.ApplicationName;
                     dialog.HandleShowModal();
                     RegistryManager.SetLanguageID();
                     
@@ -64,15 +64,15 @@ namespace MediaSync
                 if (AppHelper.AppArguments.getValue<bool>(ArgumentList.ARG_ABOUT))
                 {
                     log.Info("MediaSync - AshApplication_AfterStartup -> Show About");
-                    bool IsPreVersion = (!(Allezo.VersionState == Allezo.VersionStates.Stable));
+                    bool IsPreVersion = (!(ProductInfo.VersionState == ProductInfo.VersionStates.Stable));
                     Image logo = new Image
                                  {Style = (Style) Current.Resources["MediaSync.AboutDialog.Logo"]};
                     AboutDialog dialog = new AboutDialog(IsPreVersion);
-                    dialog.Title = Allezo.ApplicationName;
+                    dialog.Title = ProductInfo.ApplicationName;
                     UserControl header = new UserControl {Template = (ControlTemplate) Current.Resources["MediaSync.AboutDialog.Header.Template"]};
                     dialog.Header = header;
-                    dialog.ProductText = Allezo.ApplicationName + " (" + Allezo.VersionLong +")";
-                    dialog.ProductCopyright = Allezo.ApplicationCopyright;  
+                    dialog.ProductText = ProductInfo.ApplicationName + " (" + ProductInfo.VersionLong +")";
+                    dialog.ProductCopyright = ProductInfo.ApplicationCopyright;  
                     dialog.ShowDialog();
                     return false;
                 }

@@ -26,7 +26,7 @@ namespace MediaSync
         public MainWindow()
         {
             InitializeComponent();
-            this.Title = Allezo.ApplicationName;
+            this.Title = ProductInfo.ApplicationName;
 
             // When the tray check is turned off, the tray application is treated as running.
             bool bTrayAppRunning = true;
@@ -47,7 +47,7 @@ namespace MediaSync
             {
                 log.Info("MainWindow - Display Error: No Tray App running");
                 string sMessage = Lang._("MediaSync.Errors.TrayApplicationNotRunning", "You have tried to start %PROGRAMNAME% without the associated background application. Please start the '%TRAY_APPLICATION_FILENAME%' first.");
-                sMessage = sMessage.Replace("%PROGRAMNAME%", Allezo.ApplicationName);
+                sMessage = sMessage.Replace("%PROGRAMNAME%", ProductInfo.ApplicationName);
                 sMessage = sMessage.Replace("%TRAY_APPLICATION_FILENAME%", "MediaSyncTray.exe");
 
                 // Shows the error page directly in the frame in place of the normal start page.

@@ -441,11 +441,11 @@ namespace MediaSyncTray
 
 
             log.Info("-> Init_GUI");
-            MediaSyncApp.Init_GUI(Allezo.ApplicationName,
-                                  Allezo.ProductNumber,
-                                  Allezo.UpdateVersionShort, 
-                                  (int)(Allezo.VersionState) < 6,
-                                  Allezo.WindowsRegistryKey, 
+            MediaSyncApp.Init_GUI(ProductInfo.ApplicationName,
+                                  ProductInfo.ProductNumber,
+                                  ProductInfo.UpdateVersionShort, 
+                                  (int)(ProductInfo.VersionState) < 6,
+                                  ProductInfo.WindowsRegistryKey, 
                                   DorbeLix.EvmeNexManager.CurrentLanguage.FullID);
 
             log.Info("-> SyncVolumeHandler");
@@ -464,7 +464,7 @@ namespace MediaSyncTray
         {
             log.Info("MainForm -> updateSkin");
 
-            notifyIcon.Text = Allezo.ApplicationName;
+            notifyIcon.Text = ProductInfo.ApplicationName;
 
             niWaitForNewDevicesToolStripMenuItem.Text = Lang._("MediaSyncTray.NotifyIcon.ContextMenu.ReactOnNewDevices", "React on new devices?");
             niConnectedDevicesMenuItem.Text = Lang._("MediaSyncTray.NotifyIcon.ContextMenu.ConnectedDevices", "Connected Devices");
@@ -492,7 +492,7 @@ namespace MediaSyncTray
             niHelpMenuItem.Visible = niHelpMenuItem.DropDownItems.Count > 0;
             addContextMenuSeparator(niHelpMenuItem);
             string about = Lang._("MediaSyncTray.NotifyIcon.ContextMenu.About", "About %PROGRAMNAME%");
-            about = about.Replace("%PROGRAMNAME%", Allezo.ApplicationName);
+            about = about.Replace("%PROGRAMNAME%", ProductInfo.ApplicationName);
             addContextMenuItem(niHelpMenuItem, about, MediaSyncTray.Properties.Resources.icon_tray_menu_about, new EventHandler(OnHelpAboutClicked), null);
         }
 

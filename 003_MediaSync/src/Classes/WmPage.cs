@@ -19,8 +19,8 @@ namespace MediaSync.Classes
 
         public WmPage()
         {            
-            this.Title = Allezo.ApplicationName;
-            this.WindowTitle = Allezo.ApplicationName;
+            this.Title = ProductInfo.ApplicationName;
+            this.WindowTitle = ProductInfo.ApplicationName;
         }
 
         // returns True, if the message was handled and nobody else should process it

@@ -69,7 +69,7 @@ namespace MediaSync.Controls
         /// <summary>Asks for an extension in place of sOldExtension (null: a new one).</summary>
         private void Edit(string sOldExtension)
         {
-            InputBox input = new InputBox { Title = Allezo.ApplicationName, HeadlineText = Lang._("MediaSync.Controls.FileExtensionEditControl.Input", "File extension:"), Text = sOldExtension ?? "" };
+            InputBox input = new InputBox { Title = ProductInfo.ApplicationName, HeadlineText = Lang._("MediaSync.Controls.FileExtensionEditControl.Input", "File extension:"), Text = sOldExtension ?? "" };
             if (input.ShowModal(Window.GetWindow(this)) != true)
                 return;
             string sNewExtension = input.Text.Trim().TrimStart('.').ToLower();
@@ -78,7 +78,7 @@ namespace MediaSync.Controls
                 return;
             if (CanAddNewExtension != null && !CanAddNewExtension(this, new CanAddNewExtensionEventArgs(sNewExtension)))
             {
-                MessageBox.Show(Lang._("MediaSync.Controls.FileExtensionEditControl.ExtensionInUse", "This file extension already belongs to another chosen file type."), Allezo.ApplicationName, MessageBoxButton.OK, MessageBoxImage.Information);
+                MessageBox.Show(Lang._("MediaSync.Controls.FileExtensionEditControl.ExtensionInUse", "This file extension already belongs to another chosen file type."), ProductInfo.ApplicationName, MessageBoxButton.OK, MessageBoxImage.Information);
                 return;
             }
             int nIndex = extensions.IndexOf(sOldExtension);

@@ -358,7 +358,7 @@ namespace MediaSync.PageProperties
 
                 // %PROGRAMNAME% is filled in after the choice of text, so every variant may
                 // contain it.
-                sText = sText.Replace("%PROGRAMNAME%", Allezo.ApplicationName);
+                sText = sText.Replace("%PROGRAMNAME%", ProductInfo.ApplicationName);
 
                 return sText;
              }

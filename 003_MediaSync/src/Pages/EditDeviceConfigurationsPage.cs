@@ -20,7 +20,7 @@ namespace MediaSync.Pages
             MediaSync.Classes.MediaSyncHelper.CurrentDevice = null;
 
             InitializeComponent();
-            this.Title = Allezo.ApplicationName;
+            this.Title = ProductInfo.ApplicationName;
 
             InitDeviceList();
         }

@@ -113,7 +113,7 @@ namespace MediaSync.Pages
             if (configUri == null)
             {
                 // getAppDataPath separates with '\'; the system's own separator works on both systems
-                string sFolder = AppHelper.getAppDataPath(Allezo.ApplicationCompany, Allezo.ApplicationNameNoSpace, false).Replace('\\', Path.DirectorySeparatorChar);
+                string sFolder = AppHelper.getAppDataPath(ProductInfo.ApplicationCompany, ProductInfo.ApplicationNameNoSpace, false).Replace('\\', Path.DirectorySeparatorChar);
                 Directory.CreateDirectory(sFolder);
                 configUri = Peru.Pathes.NativePathToUri(sFolder + Peru.System.FixInvalidCharsInPath(device.ID, "_", true) + ".xml");
             }

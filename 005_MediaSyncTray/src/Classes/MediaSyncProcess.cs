@@ -12,7 +12,7 @@ namespace MediaSyncTray.Classes
   public static class MediaSyncProcess
   {
     /// <summary>
-    /// MediaSync's main window title (its Allezo.ApplicationName), to which the tray posts.
+    /// MediaSync's main window title (its ProductInfo.ApplicationName), to which the tray posts.
     /// </summary>
     public const string MAIN_WINDOW_TITLE = "Pelmerel Media Sync";
 

@@ -41,7 +41,7 @@ namespace MediaSyncTray.Forms
 			if (this.OnGetTitle == null)
 				this.titleBox.Text = Lang.@_("MediaSyncTray.InformationForm.Title", "Information");
 			else
-				this.titleBox.Text = this.OnGetTitle().Replace("%PROGRAMNAME%", Allezo.ApplicationName);
+				this.titleBox.Text = this.OnGetTitle().Replace("%PROGRAMNAME%", ProductInfo.ApplicationName);
 			if (this.OnGetText == null)
 			{
 				this.textBox.Text = "";
@@ -49,7 +49,7 @@ namespace MediaSyncTray.Forms
 			else
 			{
 				string str = this.OnGetText();
-				this.textBox.Text = str.Replace("%PROGRAMNAME%", Allezo.ApplicationName);
+				this.textBox.Text = str.Replace("%PROGRAMNAME%", ProductInfo.ApplicationName);
 			}
 		}
 

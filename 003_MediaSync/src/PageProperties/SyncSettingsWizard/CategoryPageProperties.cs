@@ -433,7 +433,7 @@ namespace MediaSync.PageProperties.SyncSettingsWizard
 
 			// For example a device named "Cam" with serial "123" gives "/<app name>/Cam-123/",
 			// which is appended under the category's special folder.
-			String deviceRelativeDestinationPath = "/" + Allezo.ApplicationName + "/" + uniqueUserFolderPart + (wizardProperties != null ? wizardProperties.DeviceInformation.SerialNumber : "") + "/";
+			String deviceRelativeDestinationPath = "/" + ProductInfo.ApplicationName + "/" + uniqueUserFolderPart + (wizardProperties != null ? wizardProperties.DeviceInformation.SerialNumber : "") + "/";
 			// Invalid characters in the device name or serial are cleaned here, before the path
 			// becomes a Uri.
 			deviceRelativeDestinationPath = Peru.System.FixInvalidCharsInPath(deviceRelativeDestinationPath, "", false);

@@ -4,9 +4,9 @@ namespace MediaSyncTray
     /// These are mutable static fields, not constants, so assigning one at runtime changes it for
     /// every reader in the process.
     /// </summary>
-    public static class Allezo
+    public static class ProductInfo
     {
-        public static Allezo.VersionStates VersionState = Allezo.VersionStates.Stable;
+        public static ProductInfo.VersionStates VersionState = ProductInfo.VersionStates.Stable;
         public static string ProductNumber = "0000";
         public static string ObjectName = "MediaSyncTray";
         public static string ModuleName = "MediaSync";

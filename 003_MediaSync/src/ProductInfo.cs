@@ -8,7 +8,7 @@ namespace MediaSync
     /// <summary>
     /// Version and identity constants for the product, shared across the application.
     /// </summary>
-    static public class Allezo
+    static public class ProductInfo
     {
         public enum VersionStates
         {

@@ -1,6 +1,6 @@
 namespace MediaSync.Shared
 {
-	public static class Allezo
+	public static class ProductInfo
 	{
 		public static VersionStates VersionState = VersionStates.Stable;
 

@@ -11,7 +11,7 @@ namespace MediaSync.Interop
     /// These fields are plain static rather than const or readonly, so any code may reassign them
     /// and every reader sees the change.
     /// </summary>
-    public static class Allezo
+    public static class ProductInfo
     {
         public static VersionStates VersionState = VersionStates.Unstable;
         public static string ProductNumber = "0";

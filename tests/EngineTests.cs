@@ -1,5 +1,5 @@
 // The sync engine (libMediaSync.so) through the product's own C# classes in 006, on folders
-// each test makes under the temp folder and deletes again; one test per job of issue 3.
+// each test makes under the temp folder and deletes again; one test per job of the engine.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -101,7 +101,7 @@ namespace IxveNo
 		/// Copies the UTF-16 text into a managed string before freeing the native buffer, so the
 		/// pointer is never read after release.
 		/// </summary>
-		protected static string wideStringFormIntPtr(IntPtr p)
+		protected static string wideStringFromIntPtr(IntPtr p)
 		{
 			string s = Marshal.PtrToStringUni(p);
 			IxveNo.JalmeLor.ainet_FreeWideString(p);
@@ -112,7 +112,7 @@ namespace IxveNo
 		 /// ANSI counterpart; must only receive pointers from calls whose strings are released with
 		 /// ainet_FreeString.
 		 /// </summary>
-		 protected static string ansiStringFormIntPtr(IntPtr p)
+		 protected static string ansiStringFromIntPtr(IntPtr p)
 		{
 			string s = Marshal.PtrToStringAnsi(p);
 			IxveNo.JalmeLor.ainet_FreeString(p);
@@ -132,7 +132,7 @@ namespace IxveNo
 		/// </summary>
 		public static string ChannelsGetID(int index)
 		{
-			return wideStringFormIntPtr(IxveNo.JalmeLor.ainet_ChannelsGetID(index));
+			return wideStringFromIntPtr(IxveNo.JalmeLor.ainet_ChannelsGetID(index));
 		}
 
 		public static bool ChannelsSettingsAllowed(string id)
@@ -144,12 +144,12 @@ namespace IxveNo
 
 		public static string ChannelsGetHint(string id)
 		{
-			return wideStringFormIntPtr(IxveNo.JalmeLor.ainet_ChannelsGetHint(id));
+			return wideStringFromIntPtr(IxveNo.JalmeLor.ainet_ChannelsGetHint(id));
 		}
 
 		public static string ChannelsGetDescription(string id)
 		{
-			return wideStringFormIntPtr(IxveNo.JalmeLor.ainet_ChannelsGetDescription(id));
+			return wideStringFromIntPtr(IxveNo.JalmeLor.ainet_ChannelsGetDescription(id));
 		}
 
 		public static bool ChannelsGetEnabled(string id)
@@ -252,7 +252,7 @@ namespace IxveNo
 		{
 			// The URL comes back as a narrow string, so it is copied as ANSI and released with
 			// ainet_FreeString.
-			return ansiStringFormIntPtr(IxveNo.JalmeLor.ainet_MakeLinkTargetURL(sTarget,
+			return ansiStringFromIntPtr(IxveNo.JalmeLor.ainet_MakeLinkTargetURL(sTarget,
 																				sProductID,
 																				sProductVersion,
 																				sProductEdition,
@@ -264,7 +264,7 @@ namespace IxveNo
 
 		public static string MakeLinkTargetURLFromTarget(string sTarget, string sAdditionalParams)
 		{
-			// Same copy-then-free sequence as ansiStringFormIntPtr; the copy must happen before
+			// Same copy-then-free sequence as ansiStringFromIntPtr; the copy must happen before
 			// the free.
 			IntPtr p = IxveNo.JalmeLor.ainet_MakeLinkTargetURLFromTarget(sTarget, sAdditionalParams);
 			string s = Marshal.PtrToStringAnsi(p);

@@ -486,10 +486,10 @@ namespace IxveNo
 	    /// Open defines target in web browser
 	    /// </summary>
 	    /// <param name="sTarget"></param>
-	    /// <param name="sAddiconal"></param>
+	    /// <param name="sAdditionalParams"></param>
 	    /// <returns>TRUE or FALSE</returns>
 	    [DllImport(DllName, ExactSpelling = true)]
-	    public static extern int ainet_OpenWebTargetInBrowser2([MarshalAs(UnmanagedType.LPWStr)] string sTarget, [MarshalAs(UnmanagedType.LPWStr)]  string sAddiconal);
+	    public static extern int ainet_OpenWebTargetInBrowser2([MarshalAs(UnmanagedType.LPWStr)] string sTarget, [MarshalAs(UnmanagedType.LPWStr)]  string sAdditionalParams);
 
 	}
 }

@@ -177,11 +177,11 @@ namespace IxveNo
 		/// Open defines target in web browser
 		/// </summary>
 		/// <param name="target"></param>
-		/// <param name="addioncal"></param>
+		/// <param name="additionalParams"></param>
 		/// <returns></returns>
-		public static bool OpenWebTargetInBrowser2(string target, string addioncal)
+		public static bool OpenWebTargetInBrowser2(string target, string additionalParams)
 		{
-			return (IxveNo.JalmeLor.ainet_OpenWebTargetInBrowser2(target, addioncal) != 0) ? true : false;
+			return (IxveNo.JalmeLor.ainet_OpenWebTargetInBrowser2(target, additionalParams) != 0) ? true : false;
 		}
 
 		#endregion

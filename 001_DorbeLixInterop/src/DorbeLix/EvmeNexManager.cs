@@ -66,8 +66,7 @@ namespace DorbeLix
                 }
                 else
                 {
-                    LanguageID id = new LanguageID(sName);
-                    return id;
+                    return new LanguageID(sName);
                 }
                 
             }
@@ -92,8 +91,7 @@ namespace DorbeLix
         public static LanguageID GetLanguage(string sAppID, int nIndex)
         {
             string sLangID = Interop.Utils.getStringFromIntPtrWString(DORBELIX_getLanguage(sAppID, nIndex));
-            LanguageID id = new LanguageID(sLangID);
-            return id;
+            return new LanguageID(sLangID);
         }
 
         /// <summary>
@@ -103,8 +101,7 @@ namespace DorbeLix
         public static Interop.LanguageFile GetLanguageFile(string sAppID, int nIndex)
         {
             IntPtr pResult = DORBELIX_getLanguageFile(sAppID, nIndex);
-            Interop.LanguageFile langFile = new Interop.LanguageFile(pResult);
-            return langFile;
+            return new Interop.LanguageFile(pResult);
         }
 
         public static Peru.Uri FindLocalizedFile( Peru.Uri path, string sPrefix, string sAppendix, string sExtension)

@@ -75,7 +75,7 @@ namespace DorbeLix
                 string sFullID = value.FullID;
                 // Any nonzero native result throws, and listeners are notified only after the
                 // switch has succeeded.
-                if (DORBELIX_setCurrentLanguage(sFullID) != 0) 
+                if (DORBELIX_setCurrentLanguage(sFullID) != Interop.Types.DORBELIX_OK) 
                     throw new Exception("failed call to EvmeNexManager.CurrentLanguage to language: " + sFullID);
                 // With no subscribers the event is null, hence the check.
                 if (LanguageChanged != null)

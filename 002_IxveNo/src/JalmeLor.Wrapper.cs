@@ -138,7 +138,7 @@ namespace IxveNo
 		public static bool ChannelsSettingsAllowed(string id)
 		{
 			// Any non-zero native value counts as true, not only AINET_TRUE.
-			return (IxveNo.JalmeLor.ainet_ChannelsSettingsAllowed(id) != 0) ? true : false;
+			return (IxveNo.JalmeLor.ainet_ChannelsSettingsAllowed(id) != IxveNo.JalmeLor.AINET_FALSE) ? true : false;
 		}
 
 
@@ -154,12 +154,12 @@ namespace IxveNo
 
 		public static bool ChannelsGetEnabled(string id)
 		{
-			return (IxveNo.JalmeLor.ainet_ChannelsGetEnabled(id) != 0) ? true : false;
+			return (IxveNo.JalmeLor.ainet_ChannelsGetEnabled(id) != IxveNo.JalmeLor.AINET_FALSE) ? true : false;
 		}
 
 		public static void ChannelsEnable(string id, bool enabled)
 		{
-			IxveNo.JalmeLor.ainet_ChannelsEnable(id, enabled ? 1 : 0);
+			IxveNo.JalmeLor.ainet_ChannelsEnable(id, enabled ? IxveNo.JalmeLor.AINET_TRUE : IxveNo.JalmeLor.AINET_FALSE);
 		}
 
 		/// <summary>
@@ -170,7 +170,7 @@ namespace IxveNo
 		public static bool OpenWebTargetInBrowser(string target)
 		{
 			// Any non-zero native result counts as success.
-			return (IxveNo.JalmeLor.ainet_OpenWebTargetInBrowser(target) != 0) ? true : false;
+			return (IxveNo.JalmeLor.ainet_OpenWebTargetInBrowser(target) != IxveNo.JalmeLor.AINET_FALSE) ? true : false;
 		}
 
 		/// <summary>
@@ -181,7 +181,7 @@ namespace IxveNo
 		/// <returns></returns>
 		public static bool OpenWebTargetInBrowser2(string target, string additionalParams)
 		{
-			return (IxveNo.JalmeLor.ainet_OpenWebTargetInBrowser2(target, additionalParams) != 0) ? true : false;
+			return (IxveNo.JalmeLor.ainet_OpenWebTargetInBrowser2(target, additionalParams) != IxveNo.JalmeLor.AINET_FALSE) ? true : false;
 		}
 
 		#endregion

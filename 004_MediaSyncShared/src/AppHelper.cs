@@ -464,7 +464,7 @@ namespace MediaSync.Shared
 
             WindowsSystemInterop.CallForAllWindows(callback, 0);
 
-            return ((IntPtr)nRes).ToInt32();
+            return nRes.ToInt32();
         }
 
 

@@ -8,7 +8,7 @@ namespace MediaSync.Interop.Classes
     {
         private const string DllName = "MediaSync.dll";
 
-        [DllImport("MediaSync.dll", ExactSpelling = true, CallingConvention = CallingConvention.StdCall)]
+        [DllImport(DllName, ExactSpelling = true, CallingConvention = CallingConvention.StdCall)]
         private static extern void MEDIASYNC_freeWideString(IntPtr pString);
 
         public static string getStringFromIntPtrWString(IntPtr p)

@@ -308,23 +308,23 @@ namespace MediaSync.Interop.Classes
 		{
             // All three callbacks stay null unless a listener is given, and the native scan then
             // runs without progress reporting.
-            IMediaSyncerProgressListener.SyncOperationStartedProgressCallback a = null;
-            IMediaSyncerProgressListener.SyncOperationProgressCallback b = null;
-            IMediaSyncerProgressListener.SyncOperationFinishedProgressCallback c = null;
+            IMediaSyncerProgressListener.SyncOperationStartedProgressCallback startedCallback = null;
+            IMediaSyncerProgressListener.SyncOperationProgressCallback progressCallback = null;
+            IMediaSyncerProgressListener.SyncOperationFinishedProgressCallback finishedCallback = null;
             if (progressListener != null)
             {
                 // These delegates wrap the listener's methods. They are referenced by locals only
                 // until the native call returns, so the native side must not call them after scan
                 // finishes.
-                a = new IMediaSyncerProgressListener.SyncOperationStartedProgressCallback(progressListener.onSyncOperationStarted);
-                b = new IMediaSyncerProgressListener.SyncOperationProgressCallback(progressListener.onProgress);
-                c = new IMediaSyncerProgressListener.SyncOperationFinishedProgressCallback(progressListener.onSyncOperationFinished);
+                startedCallback = new IMediaSyncerProgressListener.SyncOperationStartedProgressCallback(progressListener.onSyncOperationStarted);
+                progressCallback = new IMediaSyncerProgressListener.SyncOperationProgressCallback(progressListener.onProgress);
+                finishedCallback = new IMediaSyncerProgressListener.SyncOperationFinishedProgressCallback(progressListener.onSyncOperationFinished);
             }
             int ret=0;
-            ret = MEDIASYNC_Syncer_scan(instance, bAbortOnError, a,b,c);
-            a = null;
-            b = null;
-            c = null;
+            ret = MEDIASYNC_Syncer_scan(instance, bAbortOnError, startedCallback,progressCallback,finishedCallback);
+            startedCallback = null;
+            progressCallback = null;
+            finishedCallback = null;
 
             // As with Action, an unknown native code becomes an unnamed ErrorId value rather than
             // an exception.
@@ -344,20 +344,20 @@ namespace MediaSync.Interop.Classes
 		/// </summary>
 		public ErrorId executeSyncOperations(bool bAbortOnError = true,IMediaSyncerProgressListener progressListener = null)
 		{
-            IMediaSyncerProgressListener.SyncOperationStartedProgressCallback a = null;
-            IMediaSyncerProgressListener.SyncOperationProgressCallback b = null;
-            IMediaSyncerProgressListener.SyncOperationFinishedProgressCallback c = null;
+            IMediaSyncerProgressListener.SyncOperationStartedProgressCallback startedCallback = null;
+            IMediaSyncerProgressListener.SyncOperationProgressCallback progressCallback = null;
+            IMediaSyncerProgressListener.SyncOperationFinishedProgressCallback finishedCallback = null;
             if (progressListener != null)
             {
-                a = new IMediaSyncerProgressListener.SyncOperationStartedProgressCallback(progressListener.onSyncOperationStarted);
-                b = new IMediaSyncerProgressListener.SyncOperationProgressCallback(progressListener.onProgress);
-                c = new IMediaSyncerProgressListener.SyncOperationFinishedProgressCallback(progressListener.onSyncOperationFinished);
+                startedCallback = new IMediaSyncerProgressListener.SyncOperationStartedProgressCallback(progressListener.onSyncOperationStarted);
+                progressCallback = new IMediaSyncerProgressListener.SyncOperationProgressCallback(progressListener.onProgress);
+                finishedCallback = new IMediaSyncerProgressListener.SyncOperationFinishedProgressCallback(progressListener.onSyncOperationFinished);
             }
             int ret=0;
-            ret = MEDIASYNC_Syncer_executeSyncOperations(instance, bAbortOnError,a,b,c);
-            a = null;
-            b = null;
-            c = null;
+            ret = MEDIASYNC_Syncer_executeSyncOperations(instance, bAbortOnError,startedCallback,progressCallback,finishedCallback);
+            startedCallback = null;
+            progressCallback = null;
+            finishedCallback = null;
 
             return ((ErrorId)Enum.Parse(typeof(ErrorId), ret.ToString()));
 		}

@@ -23,10 +23,10 @@ namespace MediaSync.Shared
                 m_value = value;
             }
 
-            public RegKeyAddress(RegKeyAddress valueAdress)
+            public RegKeyAddress(RegKeyAddress valueAddress)
             {
-                m_key = valueAdress.Key;
-                m_value = valueAdress.Value;
+                m_key = valueAddress.Key;
+                m_value = valueAddress.Value;
             }
 
 
@@ -416,8 +416,8 @@ namespace MediaSync.Shared
                 }
                 
 
-                RegKeyAddress deviceTimeAdress = getRegAddress(REG_KEY_LastConnected, deviceInfo.ID);
-                setValue(deviceTimeAdress, deviceInfo.LastConnectedTime);
+                RegKeyAddress deviceTimeAddress = getRegAddress(REG_KEY_LastConnected, deviceInfo.ID);
+                setValue(deviceTimeAddress, deviceInfo.LastConnectedTime);
             }
 
 

@@ -319,8 +319,8 @@ namespace MediaSync.Shared
             public static DeviceState GetState(string deviceID = null)
             {
                 RegKeyAddress deviceAddress = getRegAddress(REG_KEY_State, deviceID);
-                int newState = getValue<int>(deviceAddress, (int)DeviceState.Unknown);
-                return (DeviceState)newState;
+                int storedState = getValue<int>(deviceAddress, (int)DeviceState.Unknown);
+                return (DeviceState)storedState;
             }
 
 

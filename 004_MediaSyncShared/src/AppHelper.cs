@@ -263,7 +263,7 @@ namespace MediaSync.Shared
             {
                 // A 2x2 Indexed1 image with one palette entry; all-zero bytes select that
                 // transparent color for every pixel, with a stride of 1 byte per row.
-                const int nWidth = 2, nHeight = 2, nBytesPerPixel = nWidth * nHeight;
+                const int nWidth = 2, nHeight = 2, nByteCount = nWidth * nHeight;
                 const double dfDpiX = 96d, dfDpiY = 96d;
                 PixelFormat pixelFormat = System.Windows.Media.PixelFormats.Indexed1;
 
@@ -271,7 +271,7 @@ namespace MediaSync.Shared
                 BitmapPalette myPalette = new System.Windows.Media.Imaging.BitmapPalette(colors);
 
                 // This creates the empty bitmap
-                Byte[] bytes = new Byte[nBytesPerPixel];
+                Byte[] bytes = new Byte[nByteCount];
                 frozenIcon = System.Windows.Media.Imaging.BitmapSource.Create(nWidth, nHeight, dfDpiX, dfDpiY, pixelFormat, myPalette, bytes, 1);
                 // Freezing lets the bitmap be used from threads other than the one that created
                 // it.

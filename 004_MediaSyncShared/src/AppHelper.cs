@@ -307,8 +307,8 @@ namespace MediaSync.Shared
             // stride times height bytes in that layout.
             WriteableBitmap wb = new WriteableBitmap(w, h, 96, 96, PixelFormats.Bgra32, null);
             wb.Lock();
-            IntPtr intptr = iconImage.GetBuffer();
-            wb.WritePixels(new Int32Rect(0, 0, w, h), intptr, stride * h, stride);
+            IntPtr pixelBuffer = iconImage.GetBuffer();
+            wb.WritePixels(new Int32Rect(0, 0, w, h), pixelBuffer, stride * h, stride);
             wb.Unlock();
             if (bFrozen && wb.CanFreeze)
                 wb.Freeze();

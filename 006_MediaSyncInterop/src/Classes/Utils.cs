@@ -28,10 +28,10 @@ namespace MediaSync.Interop.Classes
             return s;
         }
 
-        public static bool getBoolFromIntResult(int b)
+        public static bool getBoolFromIntResult(int nResult)
         {
             // Only positive values count as true; zero and negatives give false.
-            if (b > 0)
+            if (nResult > 0)
                 return true;
             else
                 return false;

@@ -106,7 +106,7 @@ namespace MediaSync.Dialogs
         {
             get
             {
-                return (object)this.GetValue(HeaderProperty);
+                return this.GetValue(HeaderProperty);
             }
             set
             {

@@ -17,8 +17,7 @@ namespace MediaSync.Classes
             if (sFileName == null || sFileName.Length < 1)
                 return null;
 
-            BitmapImage bmpImage = new BitmapImage(new Uri("/MediaSync;component/Resources/" + sFileName, UriKind.Relative));
-            return bmpImage;
+            return new BitmapImage(new Uri("/MediaSync;component/Resources/" + sFileName, UriKind.Relative));
         }
 
         

@@ -339,13 +339,13 @@ namespace MediaSync.Controls
             double Width = tbText.Width;
 
             string sFolderDelim = FolderDelimiter.ToString();
-            bool bEndsWithInd = false;
+            bool bEndsWithDelimiter = false;
             // A trailing delimiter would leave an empty last segment after Split, so it is removed
             // here and put back after the loop.
             if( sPathTrimmed.EndsWith( sFolderDelim ) )
             {
                 sPathTrimmed = sPathTrimmed.Remove( sPathTrimmed.Length - 1 );
-                bEndsWithInd = true;
+                bEndsWithDelimiter = true;
             }
             while( Width > maxWidth )
             {
@@ -375,7 +375,7 @@ namespace MediaSync.Controls
                 );
                 Width = tbText.Width;
             }
-            if( bEndsWithInd )
+            if( bEndsWithDelimiter )
             {
                 sPathTrimmed += sFolderDelim;
             }

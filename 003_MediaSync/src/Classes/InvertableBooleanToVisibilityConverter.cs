@@ -38,7 +38,7 @@ namespace MediaSync.Classes
 
 		public object ConvertBack( object value, Type targetType, object parameter, System.Globalization.CultureInfo culture )
 		{
-			System.Windows.Visibility v = (System.Windows.Visibility)value;
+			System.Windows.Visibility visibility = (System.Windows.Visibility)value;
 			Parameters direction = Parameters.Normal;
 			if( parameter != null && ((string)parameter).Length > 0 )
 			{
@@ -48,11 +48,11 @@ namespace MediaSync.Classes
 			{
 				// Collapsed and Hidden both count as not visible, so only Visible gives back the
 				// original bool.
-				return v == System.Windows.Visibility.Visible ? false : true;
+				return visibility == System.Windows.Visibility.Visible ? false : true;
 			}
 			else
 			{
-				return v == System.Windows.Visibility.Visible ? true : false;
+				return visibility == System.Windows.Visibility.Visible ? true : false;
 			}
 		}
 	}

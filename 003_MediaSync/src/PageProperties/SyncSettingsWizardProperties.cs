@@ -229,7 +229,7 @@ namespace MediaSync.PageProperties
 
             if (m_CategoryConfigs.ContainsKey(newConfig.Type))
             {
-                oldConfig = (SyncDestinationConfiguration)m_CategoryConfigs[newConfig.Type];
+                oldConfig = m_CategoryConfigs[newConfig.Type];
             }
 
             // Only one of them has a config... yes, they are different

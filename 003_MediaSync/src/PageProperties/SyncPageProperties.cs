@@ -104,10 +104,8 @@ namespace MediaSync.PageProperties
 			
 		public string PageTitle {
 			get {				
-				string title = Lang._("MediaSync.SyncPage.Title",
-				                      "Sync In Progress...");
-				
-				return title;
+				return Lang._("MediaSync.SyncPage.Title",
+				              "Sync In Progress...");
 			}
 			set {
 				

@@ -68,10 +68,8 @@ namespace MediaSync.PageProperties.SyncSettingsWizard
 		
 		public string SourcePathNote {
 			get {
-				string note = Lang._("MediaSync.SyncSettingsWizard.SourcePath.Description",
-				                     "Select the folder where the files are that you want to synchronize.");
-				
-				return note;
+				return Lang._("MediaSync.SyncSettingsWizard.SourcePath.Description",
+				              "Select the folder where the files are that you want to synchronize.");
 			}
 		}
 		
@@ -202,10 +200,8 @@ namespace MediaSync.PageProperties.SyncSettingsWizard
 				
 		public string CategoriesNote {
 			get {
-				string note = Lang._("MediaSync.SyncSettingsWizard.Categories.Description",
-				                     "Select the file types you want to synchronize.");
-				
-				return note;
+				return Lang._("MediaSync.SyncSettingsWizard.Categories.Description",
+				              "Select the file types you want to synchronize.");
 			}
 		}
 		

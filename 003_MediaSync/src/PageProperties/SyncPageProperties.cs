@@ -32,7 +32,7 @@ namespace MediaSync.PageProperties
 		private long m_nMaxProgress;
 		private long m_nListEntry;
 		private long m_nMaxListEntries;
-		private bool m_bIsIndeteminatedProgress;
+		private bool m_bIsIndeterminatedProgress;
 		private bool m_bDetailsVisible;
 		
 		/// <summary>
@@ -59,7 +59,7 @@ namespace MediaSync.PageProperties
 		                          long nMaxProgress,
 		                          long nListEntry,
 		                          long nMaxListEntries,
-		                          bool isIndeteminatedProgress)
+		                          bool isIndeterminatedProgress)
 		{
 			init(sourceUri,
 			     destinationUri,
@@ -68,7 +68,7 @@ namespace MediaSync.PageProperties
 			     nMaxProgress,
 			     nListEntry,
 			     nMaxListEntries,
-			     isIndeteminatedProgress);
+			     isIndeterminatedProgress);
 		}
 		
 		/// <summary>
@@ -81,7 +81,7 @@ namespace MediaSync.PageProperties
 		                  long nMaxProgress,
 		                  long nListEntry,
 		                  long nMaxListEntries,
-		                  bool isIndeteminatedProgress)
+		                  bool isIndeterminatedProgress)
 		{
 			m_sourceUri = sourceUri;
 			m_destinationUri = destinationUri;
@@ -90,7 +90,7 @@ namespace MediaSync.PageProperties
 			m_nMaxProgress = nMaxProgress;
 			m_nListEntry = nListEntry;
 			m_nMaxListEntries = nMaxListEntries;
-			m_bIsIndeteminatedProgress = isIndeteminatedProgress;
+			m_bIsIndeterminatedProgress = isIndeterminatedProgress;
 			// The details start visible in either constructor, matching "Hide Details" as the
 			// first toggle text.
 			m_bDetailsVisible = true;
@@ -151,7 +151,7 @@ namespace MediaSync.PageProperties
 				// Entering or leaving None or FolderScan changes which branch ListProgressString
 				// takes, so only those transitions refresh it; switching between two file actions
 				// leaves its text unchanged.
-				bool doEntryUdpate = false;
+				bool doEntryUpdate = false;
 				
 				// if its a new sync, the listentry string has to be updated as well
 				if(m_nAction == IMediaSyncerProgressListener.Actions.None ||
@@ -159,7 +159,7 @@ namespace MediaSync.PageProperties
 				   m_nAction == IMediaSyncerProgressListener.Actions.FolderScan ||
 				   value == IMediaSyncerProgressListener.Actions.FolderScan)
 				{
-					doEntryUdpate = true;
+					doEntryUpdate = true;
 				}
 				
 				// The old action must be compared before it is overwritten here.
@@ -169,7 +169,7 @@ namespace MediaSync.PageProperties
 				NotifyChange("ActionAsText");
 				
 				// if its a new sync, the listentry string has to be updated as well
-				if(doEntryUdpate)
+				if(doEntryUpdate)
 				{					
 					NotifyChange("ListProgressString");
 				}
@@ -359,10 +359,10 @@ namespace MediaSync.PageProperties
 		/// </summary>
 		public bool IsIndeterminatedProgress {
 			get {
-				return m_bIsIndeteminatedProgress;
+				return m_bIsIndeterminatedProgress;
 			}
 			set {
-				m_bIsIndeteminatedProgress = value;
+				m_bIsIndeterminatedProgress = value;
 				
 				NotifyChange("IsIndeterminatedProgress");
 			}

@@ -127,19 +127,19 @@ namespace MediaSync.PageProperties
                     return null; // don't let any images be loaded during design time
                 }
 
-                String sImage_Name = "usb_128x128.png"; // default
+                String sImageName = "usb_128x128.png"; // default
                 // ConfigStored wins over the scheme check: a configured device always shows the
                 // check image.
                 if (this.PageState == DisplayState.ConfigStored)
                 {
-                    sImage_Name = "check_done_128x128.png";
+                    sImageName = "check_done_128x128.png";
                 }
                 else if (m_rootUri != null && m_rootUri.Scheme != "file")
                 {
-                    sImage_Name = "device_128x128.png"; // MTP device probably, because its not a local path, but an Uri
+                    sImageName = "device_128x128.png"; // MTP device probably, because its not a local path, but an Uri
                 }                
 
-                return ResourceLoader.GetImage(sImage_Name);
+                return ResourceLoader.GetImage(sImageName);
             }            
         }
 
@@ -225,12 +225,12 @@ namespace MediaSync.PageProperties
             {
                 // Remembers whether a Uri was set before, so the dependent properties are notified
                 // whenever a config file was or now is known.
-                bool b = (m_configurationFileUri != null);
+                bool bHadConfigurationFileUri = (m_configurationFileUri != null);
                 m_configurationFileUri = value;
 
                 NotifyChange("ConfigurationFileUri");
 
-                if (b == true || this.HasConfigurationFile == true)
+                if (bHadConfigurationFileUri == true || this.HasConfigurationFile == true)
                 {
                     NotifyChange("HasConfigurationFile");
                     NotifyChange("PageTitle");

@@ -64,9 +64,9 @@ namespace MediaSync.PageProperties
             }
 
             // Scanning from the end means that if an id appears twice, the entry added last wins.
-            for (Int32 ubIndex = m_deviceListItems.Count - 1; ubIndex >= 0; ubIndex--)
+            for (Int32 nIndex = m_deviceListItems.Count - 1; nIndex >= 0; nIndex--)
             {
-                DeviceConfigurationListItem item = m_deviceListItems[ubIndex];
+                DeviceConfigurationListItem item = m_deviceListItems[nIndex];
                 if (item.DeviceId == deviceId)
                     return item;
             }

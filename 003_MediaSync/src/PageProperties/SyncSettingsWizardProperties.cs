@@ -275,15 +275,15 @@ namespace MediaSync.PageProperties
             int nSize = m_currentConfig.getSyncDestinationProfilesCount();
             for (int i = 0; i < nSize; i++)
             {
-                SyncDestinationConfiguration tmp = m_currentConfig.getSyncDestinationProfile(i);
-                if (tmp == null)
+                SyncDestinationConfiguration profile = m_currentConfig.getSyncDestinationProfile(i);
+                if (profile == null)
                 {
                     continue;
                 }
 
                 // When two profiles share a type, the later one replaces the earlier.
-                m_CategoryConfigs[tmp.Type] = tmp;
-                m_aCheckedCategories[tmp.Type] = true;
+                m_CategoryConfigs[profile.Type] = profile;
+                m_aCheckedCategories[profile.Type] = true;
             }
         }
     }

@@ -145,21 +145,21 @@ namespace MediaSync.Pages
 			{
 				MediaSyncHelper.CurrentAction.setToggleDetailsText(false);
 				
-				System.Windows.Media.Animation.Storyboard showDetailsSB 
+				System.Windows.Media.Animation.Storyboard hideDetailsSB 
 					= (System.Windows.Media.Animation.Storyboard)
 							FindResource("HideDetailsGrid");
 				
-				base.BeginStoryboard(showDetailsSB);
+				base.BeginStoryboard(hideDetailsSB);
 			}
 			else
 			{
 				MediaSyncHelper.CurrentAction.setToggleDetailsText(true);
 				
-				System.Windows.Media.Animation.Storyboard hideDetailsSB 
+				System.Windows.Media.Animation.Storyboard showDetailsSB 
 					= (System.Windows.Media.Animation.Storyboard)
 							FindResource("ShowDetailsGrid");
 				
-				base.BeginStoryboard(hideDetailsSB);
+				base.BeginStoryboard(showDetailsSB);
 			}
 		}
 		

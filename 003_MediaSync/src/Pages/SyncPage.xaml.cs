@@ -216,12 +216,12 @@ namespace MediaSync.Pages
 			
 			// Make sync visible if it isn't
 			log.Info("SyncPage.OnLoaded -> mainwindow visible");
-			MainWindow cmw = MediaSyncHelper.CurrentMainWindow;
+			MainWindow mainWindow = MediaSyncHelper.CurrentMainWindow;
 			// DeviceOverviewPage collapses the main window before an auto-executed sync, so it is
 			// shown again here to make progress visible.
-			if(cmw.Visibility != System.Windows.Visibility.Visible)
+			if(mainWindow.Visibility != System.Windows.Visibility.Visible)
 			{
-				cmw.Visibility = System.Windows.Visibility.Visible;
+				mainWindow.Visibility = System.Windows.Visibility.Visible;
 			}
 			
 			// Finally start sync

@@ -61,15 +61,15 @@ namespace MediaSyncTray
             this.niLanguageMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.niMyPelmerelMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.niHelpMenuItem = new System.Windows.Forms.ToolStripMenuItem();
-            System.Windows.Forms.ToolStripSeparator erstesMenu_Trennlinie;
-            erstesMenu_Trennlinie = new System.Windows.Forms.ToolStripSeparator();
+            System.Windows.Forms.ToolStripSeparator niExitSeparator;
+            niExitSeparator = new System.Windows.Forms.ToolStripSeparator();
             this.notifyIconContextMenuStrip.SuspendLayout();
             this.SuspendLayout();
             // 
-            // erstesMenu_Trennlinie
+            // niExitSeparator
             // 
-            erstesMenu_Trennlinie.Name = "toolStripSeparator1";
-            erstesMenu_Trennlinie.Size = new System.Drawing.Size(185, 6);
+            niExitSeparator.Name = "toolStripSeparator1";
+            niExitSeparator.Size = new System.Drawing.Size(185, 6);
             // 
             // niExitStripMenuItem
             // 
@@ -102,7 +102,7 @@ namespace MediaSyncTray
             this.niSettingsMenuItem,
             this.niMyPelmerelMenuItem,
             this.niHelpMenuItem,
-            erstesMenu_Trennlinie,
+            niExitSeparator,
             this.niExitStripMenuItem});
             this.notifyIconContextMenuStrip.Name = "notifyIconContextMenuStrip";
             this.notifyIconContextMenuStrip.Size = new System.Drawing.Size(189, 164);

@@ -244,18 +244,18 @@ namespace MediaSyncTray
             }
             else if (m.Msg == (int)Messages.WM_ENDSESSION)
             {
-                bool bStillRunning = (m.WParam.ToInt32() > 0); // true, if session NOT ended by the windows system
+                bool bSessionEnding = (m.WParam.ToInt32() > 0); // true, if the session is being ended by the windows system
                 long nSessionEndReason = m.LParam.ToInt64();
 
                 log.Info("MainForm received WM_ENDSESSION -> " + 
-                        bStillRunning.ToString() + 
+                        bSessionEnding.ToString() + 
                         " / Reason: " + 
                         nSessionEndReason);
 
                 // Runs when wParam is zero, which Windows sends when the session is not ending
                 // after all. The handler stopped on WM_QUERYENDSESSION is then restarted, unless
                 // it is already running.
-                if (!bStillRunning)
+                if (!bSessionEnding)
                 {
                     Dispatcher.CurrentDispatcher.Invoke((Action)(() => {
                         if ((m_syncVolumeHandler != null) && (m_syncVolumeHandler.IsRunning == false))

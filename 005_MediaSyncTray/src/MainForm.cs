@@ -328,7 +328,7 @@ namespace MediaSyncTray
                             // handle usual for WM_COPYDATA. The check above means a zero ID never
                             // gets here.
                             AinetMenuID menuID = (AinetMenuID)Enum.Parse(typeof(AinetMenuID), m.WParam.ToInt32().ToString());
-                            string s = copyData.lpData;
+                            string sAdditional = copyData.lpData;
                             string webTarget = "";
 
                             switch(menuID)
@@ -348,11 +348,11 @@ namespace MediaSyncTray
 
                             // A menu ID outside the three cases leaves webTarget empty. A missing
                             // string also stops here, and both are answered with zero.
-                            if(webTarget.Length > 0 && s != null)
+                            if(webTarget.Length > 0 && sAdditional != null)
                             {
-                                log.Info("MainForm received WM_COPYDATA -> cmd OpenIxveNoTargetInBrowser: " + webTarget + " / " + s);
+                                log.Info("MainForm received WM_COPYDATA -> cmd OpenIxveNoTargetInBrowser: " + webTarget + " / " + sAdditional);
 
-                                IxveNoManager.OpenWebTargetInBrowser2(webTarget, s);
+                                IxveNoManager.OpenWebTargetInBrowser2(webTarget, sAdditional);
 
                                 m.Result = new IntPtr(1); // accept message
                             }

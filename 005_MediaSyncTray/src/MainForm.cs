@@ -809,7 +809,7 @@ namespace MediaSyncTray
             parentItem.DropDownItems.Add(menuItem);
         }
 
-        public static Bitmap convertBitmapSourceToBitmap(BitmapSource sourceBitmapSouce)
+        public static Bitmap convertBitmapSourceToBitmap(BitmapSource sourceBitmapSource)
         {
             Bitmap bitmap;
             MemoryStream outStream = new MemoryStream(); // kept open for the bitmap's lifetime
@@ -817,7 +817,7 @@ namespace MediaSyncTray
                 // Encoding to PNG turns the WPF image into a stream GDI+ can read, and it keeps
                 // the alpha channel.
                 BitmapEncoder enc = new PngBitmapEncoder();
-                enc.Frames.Add(BitmapFrame.Create(sourceBitmapSouce));
+                enc.Frames.Add(BitmapFrame.Create(sourceBitmapSource));
                 enc.Save(outStream);
                 bitmap = new Bitmap(outStream);
             }

@@ -75,7 +75,7 @@ namespace MediaSyncTray.Forms
 
 		private void closeButton_OnMouseDown(object sender, MouseEventArgs e)
 		{
-			this.closeButton.Image = (Image) Resources.first_start_dialog_close_pressed;
+			this.closeButton.Image = Resources.first_start_dialog_close_pressed;
 		}
 
 		private void closeButton_OnMouseUp(object sender, MouseEventArgs e)
@@ -85,12 +85,12 @@ namespace MediaSyncTray.Forms
 
 		private void closeButton_OnMouseEnter(object sender, EventArgs e)
 		{
-			this.closeButton.Image = (Image) Resources.first_start_dialog_close_hover;
+			this.closeButton.Image = Resources.first_start_dialog_close_hover;
 		}
 
 		private void closeButton_OnMouseLeave(object sender, EventArgs e)
 		{
-			this.closeButton.Image = (Image) Resources.first_start_dialog_close_normal;
+			this.closeButton.Image = Resources.first_start_dialog_close_normal;
 		}
 
 		protected override void Dispose(bool disposing)
@@ -120,7 +120,7 @@ namespace MediaSyncTray.Forms
 			this.textBox.Text = "Text";
 			this.closeButton.BackColor = Color.Transparent;
 			this.closeButton.Cursor = Cursors.Hand;
-			this.closeButton.Image = (Image) Resources.first_start_dialog_close_normal;
+			this.closeButton.Image = Resources.first_start_dialog_close_normal;
 			this.closeButton.Location = new Point(388, 6);
 			this.closeButton.Name = "closeButton";
 			this.closeButton.Size = new Size(19, 19);
@@ -141,7 +141,7 @@ namespace MediaSyncTray.Forms
 			this.AutoScaleDimensions = new SizeF(6f, 13f);
 			this.AutoScaleMode = AutoScaleMode.Font;
 			this.BackColor = Color.Magenta;
-			this.BackgroundImage = (Image) Resources.first_start_dialog_background_large;
+			this.BackgroundImage = Resources.first_start_dialog_background_large;
 			this.ClientSize = new Size(414, 195);
 			this.Controls.Add(this.titleBox);
 			this.Controls.Add(this.closeButton);

@@ -263,8 +263,7 @@ namespace MediaSyncTray.Classes
       get
       {
         Uri exe = Peru.System.GetMainExecutableFile();
-        Uri folder = Pathes.GetParentFolderUri(exe);
-        return folder;
+        return Pathes.GetParentFolderUri(exe);
       }
     }
 

@@ -48,8 +48,7 @@ namespace MediaSyncTray.Forms
 			}
 			else
 			{
-				string str = this.OnGetText();
-				this.textBox.Text = str.Replace("%PROGRAMNAME%", ProductInfo.ApplicationName);
+				this.textBox.Text = this.OnGetText().Replace("%PROGRAMNAME%", ProductInfo.ApplicationName);
 			}
 		}
 

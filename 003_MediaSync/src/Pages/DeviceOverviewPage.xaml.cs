@@ -51,7 +51,7 @@ namespace MediaSync.Pages
 			// _Missing configuration ? abort
 			if(PageSettings.PageState == DeviceOverviewPageProperties.DisplayState.ConfigStored && !PageSettings.HasConfigurationFile)
 			{
-				MediaSyncHelper.GoToErrorPage( Lang.@_("MediaSync.Errors.NoConfigurationStored", "The configuration file could not be stored. Please reconnect the Device and try again."), -1);
+				MediaSyncHelper.GoToErrorPage( Lang._("MediaSync.Errors.NoConfigurationStored", "The configuration file could not be stored. Please reconnect the Device and try again."), -1);
 				return;
 			}
 			
@@ -75,7 +75,7 @@ namespace MediaSync.Pages
 				PageSettings.RootUri == null)
 			{
 				// An empty serial number or a missing RootUri alone is enough to abort.
-				MediaSyncHelper.GoToErrorPage( Lang.@_("MediaSync.Errors.MissigNeededDeviceInformation", "The given device information are empty or invalid."), -1);
+				MediaSyncHelper.GoToErrorPage( Lang._("MediaSync.Errors.MissigNeededDeviceInformation", "The given device information are empty or invalid."), -1);
 				return;
 			}
 		}
@@ -165,7 +165,7 @@ namespace MediaSync.Pages
 			// come straight from OnLoaded.
 			if(!this.PageSettings.HasConfigurationFile || !Peru.System.FileExists(this.PageSettings.ConfigurationFileUri))
 			{
-				MediaSyncHelper.GoToErrorPage( Lang.@_("MediaSync.Errors.WrongOrInvalidConfiguration", "The configuration is empty or invalid."), -1);
+				MediaSyncHelper.GoToErrorPage( Lang._("MediaSync.Errors.WrongOrInvalidConfiguration", "The configuration is empty or invalid."), -1);
 				return;
 			}
 
@@ -253,7 +253,7 @@ namespace MediaSync.Pages
 			// close drop down
 			this.SyncSplitButton.IsOpen = false;
 
-			MessageBoxResult result = MessageBox.Show(Lang.@_("MediaSync.DeviceOverviewPage.IgnoreDeviceQuestion.Text", "An ignored device won't be synced anymore. You need to edit the device configuration to undo this.\nDo you really want to ignore this device?"), Lang.@_("MediaSync.DeviceOverviewPage.IgnoreDeviceQuestion.Title", "Do you really want to ignore this device?"), MessageBoxButton.YesNo, MessageBoxImage.Question);
+			MessageBoxResult result = MessageBox.Show(Lang._("MediaSync.DeviceOverviewPage.IgnoreDeviceQuestion.Text", "An ignored device won't be synced anymore. You need to edit the device configuration to undo this.\nDo you really want to ignore this device?"), Lang._("MediaSync.DeviceOverviewPage.IgnoreDeviceQuestion.Title", "Do you really want to ignore this device?"), MessageBoxButton.YesNo, MessageBoxImage.Question);
 			
 			// With a Yes/No box, only Yes reaches the ignore step.
 			if(result == MessageBoxResult.No)

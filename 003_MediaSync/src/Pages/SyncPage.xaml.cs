@@ -191,7 +191,7 @@ namespace MediaSync.Pages
 			// kill on missing syncet thread
 			if(this.m_syncerThread == null)
 			{
-				MediaSyncHelper.GoToErrorPage( Lang.@_("MediaSync.Errors.NoSyncer.Text", "Could not create the Syncer component."), -1 );
+				MediaSyncHelper.GoToErrorPage( Lang._("MediaSync.Errors.NoSyncer.Text", "Could not create the Syncer component."), -1 );
 				return;
 			}
 			

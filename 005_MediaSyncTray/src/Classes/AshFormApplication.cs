@@ -221,9 +221,9 @@ namespace MediaSyncTray.Classes
       }
 
       const String defaultMessage = "An unexpected error occured. Please restart the program and ask the user support for further assistance.";
-      String msg = Lang.@_("MediaSyncTray.AshFormApplication.Error.Message", defaultMessage);
+      String msg = Lang._("MediaSyncTray.AshFormApplication.Error.Message", defaultMessage);
       const String defaultCaption = "Unexpected error";
-      String cap = Lang.@_("MediaSyncTray.AshFormApplication.Error.Caption", defaultCaption);
+      String cap = Lang._("MediaSyncTray.AshFormApplication.Error.Caption", defaultCaption);
       MessageBox.Show(msg, cap, MessageBoxButtons.OK, MessageBoxIcon.Stop);
 
       return;

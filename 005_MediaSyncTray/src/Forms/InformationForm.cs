@@ -39,7 +39,7 @@ namespace MediaSyncTray.Forms
 		public void UpdateContent()
 		{
 			if (this.OnGetTitle == null)
-				this.titleBox.Text = Lang.@_("MediaSyncTray.InformationForm.Title", "Information");
+				this.titleBox.Text = Lang._("MediaSyncTray.InformationForm.Title", "Information");
 			else
 				this.titleBox.Text = this.OnGetTitle().Replace("%PROGRAMNAME%", ProductInfo.ApplicationName);
 			if (this.OnGetText == null)

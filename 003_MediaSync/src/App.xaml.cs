@@ -103,7 +103,7 @@ namespace MediaSync
             }
         
             log.Info("MediaSync - Send WM_MEDIASYNCTRAY_SEND_PROBLEM_REPORT");
-            AppHelper.PostMessageToFirstWindow("MediaSyncTrayMain", Messages.WM_MEDIASYNCTRAY_SEND_PROBLEM_REPORT, System.IntPtr.Zero, System.IntPtr.Zero);
+            AppHelper.PostMessageToFirstWindow(AppHelper.TRAY_APP_HIDDEN_WINDOW_TITLE, Messages.WM_MEDIASYNCTRAY_SEND_PROBLEM_REPORT, System.IntPtr.Zero, System.IntPtr.Zero);
         }
 
         private void AshApplication_Exit(object sender, ExitEventArgs e)

@@ -215,7 +215,7 @@ namespace MediaSync
             // IntPtr.Zero if none is found.
             WindowsSystemInterop.DoForAllWindowsCallback callback = (string sWindowTitle, int hwnd, int lParam) => 
             {
-                if (sWindowTitle != null && sWindowTitle == "MediaSyncTrayMain")
+                if (sWindowTitle != null && sWindowTitle == AppHelper.TRAY_APP_HIDDEN_WINDOW_TITLE)
                 {
                     hTrayWnd = new IntPtr(hwnd);
                     return false;

@@ -204,7 +204,7 @@ namespace MediaSyncTray
             this.Width = 10;
             this.Height = 10;
 
-            this.Text = "MediaSyncTrayMain"; // This title is searched for by external apps!
+            this.Text = AppHelper.TRAY_APP_HIDDEN_WINDOW_TITLE; // This title is searched for by external apps!
 
             // OnRun is raised by Run before the message loop starts.
             this.OnRun += new EventHandler(MainForm_OnRun);

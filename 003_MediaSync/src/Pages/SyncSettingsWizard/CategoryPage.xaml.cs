@@ -81,14 +81,14 @@ namespace MediaSync.Pages.SyncSettingsWizard
             string sNewExtension = e.NewExtension;
             // Every category type is checked, so an extension may belong to at most one selected
             // category.
-            foreach (SyncDestinationConfiguration.ProfileType eProfileIndex in Enum.GetValues(typeof(SyncDestinationConfiguration.ProfileType)))
+            foreach (SyncDestinationConfiguration.ProfileType eProfileType in Enum.GetValues(typeof(SyncDestinationConfiguration.ProfileType)))
             {
                 // The page's own category and categories that are not selected never block an
                 // extension. Only other selected categories claim theirs.
-                if ((int)eProfileIndex != CategoryType
-                    && WizardProperties.isCategorySelected(eProfileIndex))
+                if ((int)eProfileType != CategoryType
+                    && WizardProperties.isCategorySelected(eProfileType))
                 {
-                    string sCurRegEx = WizardProperties.getCategoryConfiguration(eProfileIndex).getAllowedFilesRegEx();
+                    string sCurRegEx = WizardProperties.getCategoryConfiguration(eProfileType).getAllowedFilesRegEx();
                     // This strips the ".*\.(" ... ")$" wrapper so only the alternation list is
                     // left, e.g. ".*\.(jpg|png)$" becomes "jpg|png". A pattern without the wrapper
                     // is searched as it stands.

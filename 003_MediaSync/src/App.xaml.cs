@@ -11,7 +11,6 @@ using MediaSync.Classes;
 using MediaSync.Interop.Classes;
 using MediaSync.Shared;
 using static MediaSync.Shared.WindowsSystemInterop;
-using timer = System.Windows.Threading;
 
 
 namespace MediaSync
